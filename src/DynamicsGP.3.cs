@@ -8,7 +8,7 @@ using System.Text.RegularExpressions;
 using System.Transactions;
 using System.Xml;
 using System.Xml.Linq;
-using Obdalia.Int.Platform.BSPDynamicsGP.DynamicsGPHelper;
+using static Obdalia.Int.Platform.BSPDynamicsGP.DynamicsGPHelper;
 using Obdalia.Int.Platform.BSPPlugin;
 
 namespace Obdalia.Int.Platform.BSPDynamicsGP
@@ -326,7 +326,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
         {
             var methodName = $"GetImportSettings()";
             LogMethodStarted(_sCLASS_NAME, methodName);
-            List<InvoiceHeader> lstInvoiceHeader = xHeaders.Elements().Select(ele => new InvoiceHeader
+            List<InvoiceHeader> lstInvoiceHeader = xHeaders.Elements().Select(ele => new InvoiceHeader(ele)
             {
                 CustomerNo = ele.Element("CUSTNMBR").Value.Trim(),
                 ConsolidateBasedOn = ele.Element("ConsolidateBasedOn")?.Value ?? "",
@@ -527,5 +527,85 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 throw;
             }
         }
+
+        #region Readers
+
+        /// <summary>
+        /// The SOP type of a document, as the start recorded it in the lookup list.
+        /// </summary>
+        private int GetTxnType(string txnid)
+        {
+            return int.Parse(_TxnTypeLookupList[txnid]);
+        }
+
+        /// <summary>
+        /// The document's HEADER and LINE tables, open or posted.
+        /// </summary>
+        private DataSet GetTxn(string txnid, int soptype)
+        {
+            LogTrace(string.Format("Execute {0}, Parameters:{1},{2}", TC_Get_Txn, txnid, soptype));
+            _GPStoredProcedure.StoredProcedureName = TC_Get_Txn;
+            return _GPStoredProcedure.ExecuteDataSet(txnid, soptype);
+        }
+
+        private List<TrackingNumber> GetTrackingNumber(string txnid, int soptype)
+        {
+            LogTrace(string.Format("Execute {0}, Parameters:{1},{2}", TC_Get_TrackingNumber, txnid, soptype));
+            _GPStoredProcedure.StoredProcedureName = TC_Get_TrackingNumber;
+            return new ModelHandler<TrackingNumber>().FillModel(_GPStoredProcedure.ExecuteDataTable(txnid, soptype));
+        }
+
+        /// <summary>
+        /// The TaxInfo table of one line; line 0 gives the header taxes.
+        /// </summary>
+        private DataSet GetInvoiceTaxInfo(string sopnumbe, int lnitmseq)
+        {
+            LogTrace(string.Format("Execute {0}, Parameters:{1},{2}", TC_Get_Invoice_Tax_Info, sopnumbe, lnitmseq));
+            _GPStoredProcedure.StoredProcedureName = TC_Get_Invoice_Tax_Info;
+            return _GPStoredProcedure.ExecuteDataSet(sopnumbe, lnitmseq);
+        }
+
+        private List<LOT> GetLots(string sopnumbe, string itemnmbr, string lnitmseq)
+        {
+            LogTrace(string.Format("Execute {0}, Parameters:{1},{2},{3}", TC_Get_Lots, sopnumbe, itemnmbr, lnitmseq));
+            _GPStoredProcedure.StoredProcedureName = TC_Get_Lots;
+            return new ModelHandler<LOT>().FillModel(_GPStoredProcedure.ExecuteDataTable(sopnumbe, itemnmbr, int.Parse(lnitmseq)));
+        }
+
+        /// <summary>
+        /// Inventory rows filtered by the inventory settings, passed as parameter values.
+        /// </summary>
+        private DataTable GetInventoryInfo()
+        {
+            object[] paraValues = GetInventorySettingValues();
+            LogTrace(string.Format("Execute {0}, Parameters:{1}", TC_Get_Inventory_Info, string.Join(",", paraValues)));
+            _GPStoredProcedure.StoredProcedureName = TC_Get_Inventory_Info;
+            return _GPStoredProcedure.ExecuteDataTable(paraValues);
+        }
+
+        /// <summary>
+        /// Catalog rows: RCRDTYPE 1 rows carry the item details and one list price each, other
+        /// rows are the item's sites.
+        /// </summary>
+        private DataTable GetCatalogInfo()
+        {
+            object[] paraValues = GetInventorySettingValues();
+            LogTrace(string.Format("Execute {0}, Parameters:{1}", TC_Get_Catalog_Info, string.Join(",", paraValues)));
+            _GPStoredProcedure.StoredProcedureName = TC_Get_Catalog_Info;
+            return _GPStoredProcedure.ExecuteDataTable(paraValues);
+        }
+
+        /// <summary>
+        /// Item types, item range, site range, site, class and inactive flag, in the order of the
+        /// inventory procedures' parameters.
+        /// </summary>
+        private object[] GetInventorySettingValues()
+        {
+            return new object[] { _sItems, _sItemTypes, _sRanges, _sItemInfoRangeFrom, _sItemInfoRangeTo,
+                _oConfigSettings.GetValue(FRAMEWORK_PARAM_SITE_RANGE_FROM, string.Empty, false), _oConfigSettings.GetValue(FRAMEWORK_PARAM_SITE_RANGE_TO, string.Empty, false),
+                _sLocationCode, _sClassID, _sIncludeInactiveItems };
+        }
+
+        #endregion
     }
 }

@@ -8,9 +8,6 @@ using System.Reflection;
 using System.Transactions;
 using System.Xml.Linq;
 using Obdalia.Int.Platform.BSPPlugin;
-using Obdalia.Int.Platform.BSPPlugin.Utils;
-using Obdalia.Int.Platform.BSPPlugin.Models;
-using Obdalia.Int.Platform.BSPPlugin.Interface;
 
 namespace Obdalia.Int.Platform.BSPDynamicsGP
 {
@@ -125,6 +122,63 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                                                      select new XElement(b.Key, b.Value.Trim()))))));
             }
 
+            return xml;
+        }
+
+        /// <summary>
+        /// Builds one element with an item element per inventory row (an item at a site). Only
+        /// columns whose names match a public property of itemInfo are written, each trimmed.
+        /// </summary>
+        private XElement WriteImportXmlInventoryReport(DataTable DR, InventoryItem itemInfo)
+        {
+            string ThisSubName = "WriteImportXmlInventoryReport()";
+            LogMethodStarted(_sCLASS_NAME, ThisSubName);
+
+            var Items = "Items";
+            var Name = "Name";
+            var iInfo = itemInfo.GetType().GetProperties().Select(e => e.Name).ToList();
+
+            XElement xml = new XElement(Items,
+                new XElement(IV_ITEMS_ACCOUNT_ID, IV_ITEMS_ACCOUNT_ID_ALL),
+                from row in DR.AsEnumerable()
+                select new XElement(XML_ITEM,
+                        new XAttribute(Name, row[IV_ITEM_NUMBER].ToString().Trim()),
+                        from col in DR.Columns.Cast<DataColumn>()
+                        where iInfo.Contains(col.ColumnName)
+                        select new XElement(col.ColumnName, row[col].ToString().Trim())));
+
+            LogMethodEnded(_sCLASS_NAME, ThisSubName);
+            return xml;
+        }
+
+        /// <summary>
+        /// Builds one element with an item element per item: the item's columns from its first row
+        /// and the quantities of siteInfo added up over all its sites. Columns are whitelisted by
+        /// the property names of itemInfo and siteInfo; the site code itself is left out.
+        /// </summary>
+        private XElement WriteImportXmlSumInventoryReport(DataTable DR, InventoryItem itemInfo, InventorySiteDetail siteInfo)
+        {
+            string ThisSubName = "WriteImportXmlSumInventoryReport()";
+            LogMethodStarted(_sCLASS_NAME, ThisSubName);
+
+            var Items = "Items";
+            var Name = "Name";
+            var sInfo = siteInfo.GetType().GetProperties().Where(e => e.PropertyType == typeof(decimal)).Select(e => e.Name).ToList();
+            var iInfo = itemInfo.GetType().GetProperties().Select(e => e.Name).Where(e => e != IV_ITEM_LOCATION_CODE).ToList();
+
+            XElement xml = new XElement(Items,
+                new XElement(IV_ITEMS_ACCOUNT_ID, IV_ITEMS_ACCOUNT_ID_ALL),
+                from row in DR.AsEnumerable()
+                group row by row[IV_ITEM_NUMBER].ToString().Trim() into g
+                select new XElement(XML_ITEM,
+                        new XAttribute(Name, g.Key),
+                        from col in DR.Columns.Cast<DataColumn>()
+                        where iInfo.Contains(col.ColumnName)
+                        select new XElement(col.ColumnName, sInfo.Contains(col.ColumnName)
+                            ? g.Sum(r => Convert.ToDecimal(r[col])).ToString()
+                            : g.First()[col].ToString().Trim())));
+
+            LogMethodEnded(_sCLASS_NAME, ThisSubName);
             return xml;
         }
     }

@@ -12,73 +12,8 @@ using Obdalia.Int.Pub.Log;
 
 namespace Obdalia.Int.Platform.BSPDynamicsGP
 {
-    public class DynamicsGP : BSPPlugin.BSPBasePlugin
+    public partial class DynamicsGP : BSPPlugin.BSPBasePlugin
     {
-        #region Variables and constants definition
-
-        private const string TC_Get_Order_Info = "TC_Get_Order_Info";
-        private const string _sCLASS_NAME = "Obdalia.Int.Platform.BSPDynamicsGP.DynamicsGP";
-
-        private const string QUANTITY = "QUANTITY";
-        private const string QTYFULFI = "QTYFULFI";
-        private const string QTYCANCE = "QTYCANCE";
-        private const string TOTALQTY = "TOTALQTY";    
-        private const string ITEMNMBR = "ITEMNMBR";
-        private const string UPDATE_IF_EXISTS = "UpdateIfExists";
-        private const string UPDATE_EXISTING = "UpdateExisting";
-        private const string FREIGHT = "FREIGHT";
-        private const string ORD_DOCDATE = "DOCDATE";
-        private const string ORD_XCHGRATE = "XCHGRATE";
-        private const string ORD_ORTDISAM = "ORTDISAM";
-        private const string ORD_ORFRTAMT = "ORFRTAMT";
-        private const string ORD_ORMISCAMT = "ORMISCAMT";
-        private const string LNITMSEQ = "LNITMSEQ";
-        private const string UOM = "UOM";
-        private const string QTY_SHRT_OPT = "QtyShrtOpt";
-
-        private const string XTNDPRCE = "XTNDPRCE";
-        private const string ACTLSHIP = "ACTLSHIP";
-        private const string UNITPRCE = "UNITPRCE";
-        private const string CURNCYID = "CURNCYID";
-        private const string UOFM = "UOFM";
-
-        private const string LOT_AUTOCREATELOT = "AUTOCREATELOT";
-        private const string LOT_AUTOALLOCATELOT = "AUTOALLOCATELOT";
-        private const string LOT_ALLOCATE = "ALLOCATE";
-        private const string LOT_EXPNDATE = "EXPNDATE";
-
-        private const string USRDEFND1 = "USRDEFND1";
-        private const string USRDEFND2 = "USRDEFND2";
-        private const string USRDEFND3 = "USRDEFND3";
-        private const string USRDEFND4 = "USRDEFND4";
-        private const string USRDEFND5 = "USRDEFND5";
-
-        private const string SERIAL_SERIALNUMBER = "SERLNMBR";
-        private const string SERIAL_AUTOALLOCATESERIAL = "AUTOALLOCATESERIAL";
-
-        private const string XML_ECONNECT = "eConnect";
-
-        private const string XML_ECONNECT_ATTRIBUTE = "xmlnsdt";
-        private const string XML_ECONNECT_ATTRIBUTE_VALUE = "urn:schemas-microsoft-com:datatypes";
-        private const string XML_ECONNECT_SOP_TRANSACTION_TYPE = "SOPTransactionType";
-        
-        private const string XML_ECONNECT_taSopLineIvcInsert_Items = "taSopLineIvcInsert_Items";
-        private const string XML_ECONNECT_taSopLineIvcInsert = "taSopLineIvcInsert";
-        
-        private const string XML_ECONNECT_taSopHdrIvcInsert = "taSopHdrIvcInsert";
-
-        private const string XML_ECONNECT_taSopLotAuto_Items = "taSopLotAuto_Items";
-        private const string XML_ECONNECT_taSopLotAuto = "taSopLotAuto";
-
-        private const string XML_ECONNECT_taSopSerial_Items = "taSopSerial_Items";
-        private const string XML_ECONNECT_taSopSerial = "taSopSerial";
-
-        LogMgr _LogMgr;
-        DynamicsGPHelper.StoredProcedure _GPStoredProcedure;
-        bool _bResuseBaseTransaction = false;
-        private static string BACHNUMB;
-        #endregion
-
         /// <summary>
         /// This returns an empty dictionary when the stored procedure finds no row, so callers
         /// indexing by key will throw. A DBNull column becomes "" through ToString, since DBNull is

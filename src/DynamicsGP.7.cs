@@ -558,6 +558,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                         {
                             WritePOLine(drL, xmlWriter);
                         }
+                        xmlWriter.WriteEndElement();
                     }
                     catch (Exception ex)
                     {
@@ -569,7 +570,6 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                     }
                 }
 
-                xmlWriter.WriteEndElement();
                 xmlWriter.WriteEndElement();
                 xmlWriter.WriteEndElement();
                 // The success status is recorded only after the PO's elements have been closed

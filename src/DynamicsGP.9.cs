@@ -467,6 +467,42 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             return oInvLine;
         }
 
+        /// <summary>
+        /// Sends each Receipt of the request to eConnect as a vendor invoice matched to its PO
+        /// receipts, and records one status per receipt.
+        /// </summary>
+        private void CreateXMLdoc(XmlNode xmlRequest)
+        {
+            const string sMETHOD_NAME = "CreateXMLdoc()";
+            LogMethodStarted(_sCLASS_NAME, sMETHOD_NAME);
+
+            XElement xRequest = XMLNodeToXElement(xmlRequest is XmlDocument ? ((XmlDocument)xmlRequest).DocumentElement : xmlRequest);
+            foreach (XElement xReceipt in xRequest.Descendants("Receipt"))
+            {
+                XElement xHeader = xReceipt.Element("taPopEnterMatchInvHdr") ?? new XElement("taPopEnterMatchInvHdr");
+                taPopEnterMatchInvHdr oInvHdr = ParsetaPopEnterMatchInvHdr(xHeader.ToString());
+                List<taPopEnterMatchInvToShpMultiLine_ItemsTaPopEnterMatchInvToShpMultiLine> lstInvLines = new List<taPopEnterMatchInvToShpMultiLine_ItemsTaPopEnterMatchInvToShpMultiLine>();
+                foreach (XElement xLine in xReceipt.Elements("taPopEnterMatchInvToShpMultiLine"))
+                {
+                    taPopEnterMatchInvToShpMultiLine_ItemsTaPopEnterMatchInvToShpMultiLine oInvLine = ParsetaPopEnterMatchInvToShpMultiLine_ItemsTaPopEnterMatchInvToShpMultiLine(xLine.ToString());
+                    // A line that gives only the vendor's item number gets GP's item number.
+                    if (string.IsNullOrEmpty(oInvLine.ITEMNMBR) && !string.IsNullOrEmpty(oInvLine.VNDITNUM))
+                    {
+                        oInvLine.ITEMNMBR = getITEMNMBRfromVNDITNUM(string.IsNullOrEmpty(oInvLine.VENDORID) ? oInvHdr.VENDORID : oInvLine.VENDORID, oInvLine.VNDITNUM);
+                    }
+                    lstInvLines.Add(oInvLine);
+                }
+
+                eConnectType eConnect = new eConnectType();
+                eConnect.POPEnterMatchInvType = new POPEnterMatchInvType[] { new POPEnterMatchInvType { taPopEnterMatchInvHdr = oInvHdr, taPopEnterMatchInvToShpMultiLine_Items = lstInvLines.ToArray() } };
+                eConnectEntry(eConnectToString(eConnect));
+
+                _ResponseStatusList.Add(new ResponseStatus((StatusSeverity)Enum.Parse(typeof(StatusSeverity), _sStatusSeverity), _sStatusMessage, TransactionMode.Export, TXN_TYPE_MATCH_INVOICE, oInvHdr.POPRCTNM, oInvHdr.POPRCTNM));
+            }
+
+            LogMethodEnded(_sCLASS_NAME, sMETHOD_NAME);
+        }
+
         #endregion
 
 

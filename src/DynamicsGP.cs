@@ -826,6 +826,10 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 		/// </summary>
 		private const string MESSAGE_DUMPLICATE_PO = "Error on Duplicate Customer PO number ({0}).";
 		private const string MESSAGE_ERROR_BSP_NODE_BLANK = "Framework Setting or Field '{0}' is blank or lost in BSP.";
+		/// <summary>
+		/// {0} takes the DOCUMENTTYPE setting.
+		/// </summary>
+		private const string MESSAGE_ERROR_DOCUMENTTYPE_NOT_SUPPORTED = "Document type '{0}' is not supported.";
 		private const string MESSAGE_ERROR_CUSTOMER_INFO_BLANK = "Please provide {0} for customer creation.";
 		/// <summary>
 		/// The text contains curly quotes, which pass through as literal characters.
