@@ -281,10 +281,9 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 Package.TrackingNumber = GetElementValue(xmlPack, XML_TRACKING_NUMBER);
                 var packLoopId = $@"P:{iPackNo.ToString()}";
                 iPackNo++;
-                // Item keys begin with the pack loop id, so "P:0" selects the items of the first
-                // Pack. StartsWith also matches "P:10" under "P:1", so with ten or more packs the
-                // items of one pack can be written again under another.
-                foreach (var itemKv in Items.Where(kv => kv.Key.StartsWith(packLoopId)).ToDictionary(kv => kv.Key, kv => kv.Value))
+                // Item keys begin with the pack loop id and "I:", so "P:0I:" selects the items of
+                // the first Pack and "P:1I:" never matches the items of "P:10".
+                foreach (var itemKv in Items.Where(kv => kv.Key.StartsWith(packLoopId + "I:")).ToDictionary(kv => kv.Key, kv => kv.Value))
                 {
                     ItemInfo orderedItems;
                     Items.TryGetValue(itemKv.Key, out orderedItems);
@@ -444,7 +443,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                     // running numbering.
                     var packItemLoopId = string.Format($@"PA:{iPalletNo.ToString()}P:{iPackNo.ToString()}");
                     iPackNo++;
-                    foreach (var itemKv in Items.Where(kv => kv.Key.StartsWith(packItemLoopId)).ToDictionary(kv => kv.Key, kv => kv.Value))
+                    foreach (var itemKv in Items.Where(kv => kv.Key.StartsWith(packItemLoopId + "I:")).ToDictionary(kv => kv.Key, kv => kv.Value))
                     {
 
                         // Items are matched to Item nodes by position, so the dictionary order

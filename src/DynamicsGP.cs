@@ -652,6 +652,8 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 		private const string XML_ECONNECT_UpdatePOIfExist = "UpdatePOIfExist";
 		private const string XML_ECONNECT_taSopSerial_Items = "taSopSerial_Items";
 		private const string XML_ECONNECT_taSopSerial = "taSopSerial";
+		private const string XML_ECONNECT_taSopTrackingNum_Items = "taSopTrackingNum_Items";
+		private const string XML_ECONNECT_taSopTrackingNum = "taSopTrackingNum";
 
 		private Obdalia.Int.Pub.Log.LogMgr _LogMgr = null;
 		// Varibles for Connection
@@ -819,6 +821,8 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 		private const string MESSAGE_OVERSHIP_ERROR = "Quantity shipped exceeds the remaining quantity and overship is not allowable.";
 
 		private const string MESSAGE_SHIPTYPE_ERROR = "ShipType cannot be empty.";
+		private const string MESSAGE_TRACKING_NUMBER_EXISTS = "Tracking number {0} already exists in business system.";
+		private const string MESSAGE_LOT_SERIAL_MISMATCH = "Lot or serial quantities do not match the shipped quantity for item: {0}";
 		private const string MESSAGE_SITEID_ERROR = "Site ID (LOCNCODE) is needed When PO Number is not passed.";
 		private const string MESSAGE_ITEM_NUMBER_NOT_FOUND_LINE = "Error: ItemNumber not found in line {0}";
 		/// <summary>
