@@ -39,9 +39,12 @@ INSERT INTO POP10110 (PONUMBER, ORD, LineNumber, ITEMNMBR, ITEMDESC, VENDORID, L
 -- Receipts: V100 calls PEAR 'OG-PEAR' (receipt.xml's second line gives only that).
 INSERT INTO IV00103 (ITEMNMBR, VENDORID, VNDITNUM) VALUES ('PEAR', 'V100', 'OG-PEAR') ON CONFLICT DO NOTHING;
 
--- Ship notice: sales order ORD3001 of C300 with a lot-tracked and a serial-tracked line (example/shipnotice.xml).
+-- Ship notice (example/shipnotice.xml): sales orders of C300; ORD3001 with a lot-tracked and a serial-tracked line,
+-- ORD3002 (shipped on two pallets) and ORD3003 (its lots do not add up) with a lot-tracked line.
 INSERT INTO RM00101 (CUSTNMBR, CUSTNAME) VALUES ('C300', 'Ridge Outfitters') ON CONFLICT DO NOTHING;
 INSERT INTO IV00101 (ITEMNMBR, ITEMDESC, ITMTRKOP) VALUES ('LOTITEM', 'Lot item', 3), ('SERITEM', 'Serial item', 2) ON CONFLICT DO NOTHING;
-INSERT INTO SOP10100 (SOPTYPE, SOPNUMBE, DOCID, DOCDATE, CUSTNMBR, BACHNUMB) VALUES (2, 'ORD3001', 'STDORD', '2026-12-01', 'C300', 'SHIP');
+INSERT INTO SOP10100 (SOPTYPE, SOPNUMBE, DOCID, DOCDATE, CUSTNMBR, BACHNUMB) VALUES (2, 'ORD3001', 'STDORD', '2026-12-01', 'C300', 'SHIP'),
+    (2, 'ORD3002', 'STDORD', '2026-12-01', 'C300', 'SHIP'), (2, 'ORD3003', 'STDORD', '2026-12-01', 'C300', 'SHIP');
 INSERT INTO SOP10200 (SOPTYPE, SOPNUMBE, LNITMSEQ, ITEMNMBR, ITEMDESC, UOFM, QUANTITY) VALUES
-    (2, 'ORD3001', 16384, 'LOTITEM', 'Lot item', 'EA', 5), (2, 'ORD3001', 32768, 'SERITEM', 'Serial item', 'EA', 2);
+    (2, 'ORD3001', 16384, 'LOTITEM', 'Lot item', 'EA', 5), (2, 'ORD3001', 32768, 'SERITEM', 'Serial item', 'EA', 2),
+    (2, 'ORD3002', 16384, 'LOTITEM', 'Lot item', 'EA', 10), (2, 'ORD3003', 16384, 'LOTITEM', 'Lot item', 'EA', 5);

@@ -29,7 +29,7 @@ sealed class Backend(NpgsqlConnection conn) : IDisposable
 {
     public static async Task<Backend> OpenAsync(string connectionString, string database)
     {
-        var conn = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(connectionString) { Database = database }.ConnectionString);
+        var conn = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(connectionString) { Database = database, Pooling = false }.ConnectionString);
         await conn.OpenAsync();
         return new Backend(conn);
     }
