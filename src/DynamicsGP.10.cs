@@ -37,7 +37,6 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             LogTrace(string.Format(REQUEST_STRING, sMETHOD_NAME, xmlRequest.OuterXml));
 
             _ResponseStatusList = new List<ResponseStatus>();
-            _ErrorMessageList = new List<string>();
             _InvoiceTxnIds = new List<string>();
             _Invoice2TxnIds = new List<string>();
             _PostedInvoiceTxnIds = new List<string>();
@@ -151,7 +150,6 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             }
 
             _sConn = GetConnectString(_sDatabaseServer, _sCompanyCode, _sDatabaseUser, _sDatabasePassword);
-            _sConnectionString = _sConn;
             _GPStoredProcedure = new DynamicsGPHelper.StoredProcedure(_sConn);
             _GPStoredProcedure.SqlTimeout = SQLCOMMAND_TIMEOUT;
 
@@ -180,7 +178,6 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             _bResuseBaseTransaction = _oConfigSettings.GetBoolValue(FRAMEWORK_PARAM_REUSE_TRANSACTIONS, false, false);
             _bAllowDuplicateTrackingNoForShipment = _oConfigSettings.GetBoolValue(FRAMEWORK_PARAM_ALLOW_DUPLICATE_TRACKING_NO_FOR_SHIPMENT, false, false);
             _bErrorIfLineNumberMismatch = _oConfigSettings.GetBoolValue(FRAMEWORK_PARAM_ERROR_IF_LINENUMBER_MISMATCH, false, false);
-            _bPullLotsForAsn = _oConfigSettings.GetBoolValue(FRAMEWORK_PARAM_PULL_LOTS_FOR_ASN_SOIP, false, false);
         }
 
         /// <summary>
