@@ -41,9 +41,6 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             _Invoice2TxnIds = new List<string>();
             _PostedInvoiceTxnIds = new List<string>();
             _PurchaseOrderTxnIds = new List<string>();
-            _SalesOrderTxnIds = new List<string>();
-            _InventoryReportTxnIds = new List<string>();
-            _CatalogTxnIds = new List<string>();
             _ShipmentIds = new List<string>();
             _TxnTypeLookupList = new Dictionary<string, string>();
             _oConfigSettings = new ConfigSettings(xmlRequest);

@@ -15,8 +15,9 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
         /// <summary>
         /// The 945 path: checks the request's orders and items in GP, then for each shipment and
         /// order validates the items, records the order's shipment and packs and sends the
-        /// clearing and then the allocation document to eConnect. One status per order; an order
-        /// that fails leaves no shipment behind.
+        /// clearing and then the allocation document to eConnect. One status per order. A lot or
+        /// serial mismatch or an eConnect rejection removes the order's shipment; an exception
+        /// ends the request and leaves the shipments already recorded.
         /// </summary>
         private void ShipNotice945(XmlNode xmlRequest)
         {
@@ -130,9 +131,14 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                     bool bIsConsolidate = CheckIsConsolidateShipment(xmllstOrder.Count, iOrder, shipment.ShipmentID, ref sConsoverify, ref sConso);
                     InsertPackageHeader(shipment, order.OrderNumber);
                     InsertCONSO(bIsConsolidate, order.OrderNumber, sConso, shipment.ShipmentID);
-                    Action<string, XmlElement, string, string, Dictionary<string, ItemInfo>, Dictionary<string, ItemInfo>, Dictionary<string, ItemInfo>, string> export =
-                        iAsnType == 1 ? ExportPickAndPack : iAsnType == 2 ? ExportStandard : iAsnType == 3 ? ExportNoPack : iAsnType == 4 ? ExportPalletPickAndPack : ExportPalletStandard;
-                    export(shipment.ShipType, xmlOrder, order.OrderNumber, shipment.ShipmentID, dicItems, dicItemsDistinct, dicItemsDistinctWithSeq, shipment.OvershipTrigger);
+                    switch (iAsnType)
+                    {
+                        case 1: ExportPickAndPack(shipment.ShipType, xmlOrder, order.OrderNumber, shipment.ShipmentID, dicItems, dicItemsDistinct, dicItemsDistinctWithSeq, shipment.OvershipTrigger); break;
+                        case 2: ExportStandard(shipment.ShipType, xmlOrder, order.OrderNumber, shipment.ShipmentID, dicItems, dicItemsDistinct, dicItemsDistinctWithSeq, shipment.OvershipTrigger); break;
+                        case 3: ExportNoPack(shipment.ShipType, xmlOrder, order.OrderNumber, shipment.ShipmentID, dicItems, dicItemsDistinct, dicItemsDistinctWithSeq, shipment.OvershipTrigger); break;
+                        case 4: ExportPalletPickAndPack(shipment.ShipType, xmlOrder, order.OrderNumber, shipment.ShipmentID, dicItems, dicItemsDistinct, dicItemsDistinctWithSeq, shipment.OvershipTrigger); break;
+                        case 5: ExportPalletStandard(shipment.ShipType, xmlOrder, order.OrderNumber, shipment.ShipmentID, dicItems, dicItemsDistinct, dicItemsDistinctWithSeq, shipment.OvershipTrigger); break;
+                    }
 
                     XmlDocument xmlClearing = new XmlDocument();
                     XmlDocument xmlAllocation = new XmlDocument();

@@ -9,7 +9,6 @@ namespace Obdalia.Int.Platform.BSPPlugin
     public class ConfigSettings
     {
         private readonly Dictionary<string, string> _globalSettings = new Dictionary<string, string>();
-        private readonly Dictionary<string, Dictionary<string, string>> _partnerSettings = new Dictionary<string, Dictionary<string, string>>();
         private Dictionary<string, string> _currentPartnerSettings = new Dictionary<string, string>();
 
         /// <summary>
@@ -21,7 +20,7 @@ namespace Obdalia.Int.Platform.BSPPlugin
         }
 
         /// <summary>
-        /// Stores a partner's settings (&lt;Settings&gt;&lt;Key&gt;value&lt;/Key&gt;…&lt;/Settings&gt;) and makes them current.
+        /// Reads a partner's settings (&lt;Settings&gt;&lt;Key&gt;value&lt;/Key&gt;…&lt;/Settings&gt;) and makes them current.
         /// </summary>
         public void Add(string settingsXml, string acctId, string document)
         {
@@ -32,13 +31,7 @@ namespace Obdalia.Int.Platform.BSPPlugin
                 settingsDocument.LoadXml(settingsXml);
                 ReadSettings(settingsDocument.DocumentElement, settings);
             }
-            _partnerSettings[acctId + "|" + document] = settings;
             _currentPartnerSettings = settings;
-        }
-
-        public string GetValue(string key, string defaultValue)
-        {
-            return GetValue(key, defaultValue, true);
         }
 
         /// <summary>

@@ -175,14 +175,7 @@ sealed class Backend(NpgsqlConnection conn) : IDisposable
             object[] row = reader.GetString(1) switch
             {
                 "int4" => ParamRow(name, 1, 8, "int"),
-                "int2" => ParamRow(name, 1, 16, "smallint"),
-                "int8" => ParamRow(name, 1, 0, "bigint"),
                 "numeric" => ParamRow(name, 1, 5, "decimal"),
-                "bool" => ParamRow(name, 1, 2, "bit"),
-                "timestamp" or "timestamptz" or "date" => ParamRow(name, 1, 4, "datetime"),
-                "float8" => ParamRow(name, 1, 6, "float"),
-                "float4" => ParamRow(name, 1, 13, "real"),
-                "uuid" => ParamRow(name, 1, 14, "uniqueidentifier"),
                 _ => ParamRow(name, 1, 12, "nvarchar"),
             };
             rs.Rows.Add(row);

@@ -43,7 +43,6 @@ sealed class Rd(byte[] b)
     public ulong U64() { P += 8; return BitConverter.ToUInt64(b, P - 8); }
     public byte[] Bytes(int n) { P += n; return b[(P - n)..P]; }
     public string Str(int chars) => Encoding.Unicode.GetString(Bytes(chars * 2));
-    public ulong Uint(int n) { ulong v = 0; for (int i = n - 1; i >= 0; i--) v = v << 8 | b[P + i]; P += n; return v; }
 }
 
 static class Tds
@@ -158,15 +157,6 @@ static class Tds
                     4 => new((int)r.U32(), NpgsqlDbType.Integer),
                     _ => new((long)r.U64(), NpgsqlDbType.Bigint),
                 };
-            case 0x68: // BITN
-                r.U8();
-                return r.U8() == 0 ? default : new(r.U8() != 0, NpgsqlDbType.Boolean);
-            case 0x6D: // FLTN
-                r.U8();
-                n = r.U8();
-                if (n == 0) return default;
-                return n == 4 ? new(BitConverter.Int32BitsToSingle((int)r.U32()), NpgsqlDbType.Real)
-                    : new(BitConverter.Int64BitsToDouble((long)r.U64()), NpgsqlDbType.Double);
             case 0x6A or 0x6C: // DECIMALN, NUMERICN
                 r.U8();
                 r.U8();
@@ -177,24 +167,6 @@ static class Tds
                 string digits = new BigInteger(r.Bytes(n - 1), isUnsigned: true).ToString().PadLeft(scale + 1, '0');
                 if (scale > 0) digits = digits.Insert(digits.Length - scale, ".");
                 return new(decimal.Parse((negative ? "-" : "") + digits, CultureInfo.InvariantCulture), NpgsqlDbType.Numeric);
-            case 0x6F: // DATETIMN
-                r.U8();
-                n = r.U8();
-                if (n == 0) return default;
-                if (n == 4) return Time(Base.AddDays(r.U16()).AddMinutes(r.U16()));
-                return Time(Base.AddDays((int)r.U32()).AddMilliseconds((int)(r.U32() / 0.3 + 0.5)));
-            case 0x28: // DATE
-                return r.U8() == 0 ? default : Time(DateTime.MinValue.AddDays(r.Uint(3)));
-            case 0x2A: // DATETIME2
-                int s2 = r.U8();
-                n = r.U8();
-                if (n == 0) return default;
-                long units = (long)r.Uint(n - 3);
-                for (int i = s2; i < 7; i++) units *= 10;
-                return Time(DateTime.MinValue.AddDays(r.Uint(3)).AddTicks(units));
-            case 0x24: // GUID
-                r.U8();
-                return r.U8() == 0 ? default : new(new Guid(r.Bytes(16)), NpgsqlDbType.Uuid);
             case 0xE7 or 0xEF or 0xA7 or 0xAF: // NVARCHAR, NCHAR, VARCHAR, CHAR
                 int max = r.U16();
                 r.Bytes(5);
@@ -218,7 +190,4 @@ static class Tds
                 throw new NotSupportedException($"Parameter type 0x{type:X2} is not supported by the GP server stand-in.");
         }
     }
-
-    // Date/time values go as untyped text, so a function taking date or timestamp both resolve.
-    static Arg Time(DateTime t) => new(t.ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture), NpgsqlDbType.Unknown);
 }

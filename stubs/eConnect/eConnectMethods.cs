@@ -98,10 +98,6 @@ namespace Microsoft.Dynamics.GP.eConnect
 
     public class eConnectException : Exception
     {
-        public eConnectException()
-        {
-        }
-
         public eConnectException(string message) : base(message)
         {
         }
