@@ -109,9 +109,9 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                             dRemaining = 0;
                         }
                         item.OrderedQuantity = dOrdered.ToString(CultureInfo.InvariantCulture);
-                        item.QTYCANCE = drLine[QTYCANCE].ToString();
-                        item.BackOrderQty = drLine["QTYTBAOR"].ToString();
-                        item.PreBackOrderQty = drLine["QTYPRBAC"].ToString();
+                        item.QTYCANCE = ((decimal)drLine[QTYCANCE]).ToString(CultureInfo.InvariantCulture);
+                        item.BackOrderQty = ((decimal)drLine["QTYTBAOR"]).ToString(CultureInfo.InvariantCulture);
+                        item.PreBackOrderQty = ((decimal)drLine["QTYPRBAC"]).ToString(CultureInfo.InvariantCulture);
                         item.RemainingQty = dRemaining.ToString(CultureInfo.InvariantCulture);
                         item.TotalShipQty = dTotalShipped.ToString(CultureInfo.InvariantCulture);
                         item.UOM = drLine[UOFM].ToString().Trim();

@@ -370,12 +370,12 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             XElement xTemp2 = new XElement("SOPNUMBE");
             xTemp2.Value = SOPNUMBE;
             XElement xTxnAddress = new XElement(INV_SOP_SITE_ADDRESS);// To be used later for each line
-            // Every public property becomes a child element named after it, so a null property
-            // value throws here.
+            // Every public property becomes a child element named after it; a null property
+            // value gives an empty element.
             foreach (System.Reflection.PropertyInfo prop in Txn.GetType().GetProperties())
             {
                 XElement xTemp = new XElement(prop.Name);
-                xTemp.Value = prop.GetValue(Txn).ToString().Trim();
+                xTemp.Value = Convert.ToString(prop.GetValue(Txn)).Trim();
                 // We should look  write the XMl Header.. for the address we need to create the new tag 
                 // otherwise the XML is too long to look at !!
                 if (elementName.Equals(INV_SOP_HEADER) && prop.Name.StartsWith(INV_SOP_SITE))

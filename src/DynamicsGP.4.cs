@@ -69,13 +69,14 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 // The item details are read through dDetail.Value, which is filled only from the
                 // first detail-type row in the group. Any further detail rows are written only as
                 // list prices. Sites and ListPrices are always emitted, even when they are empty.
+                // An item with no detail-type row gets no detail elements.
                 xml = new XElement(Catalog,
                     new XElement(IV_ITEMS_ACCOUNT_ID, "ALL"),
                   (from i in result
                    where !string.IsNullOrEmpty(i.ItemCode)
                    select new XElement(Item,
                             new XAttribute(Name, i.ItemCode),
-                                from a in i.dDetail.Value
+                                from a in i.dDetail.Value ?? new Dictionary<string, string>()
                                 where iInfo.Select(e => e.Name).ToList().Contains(a.Key)
                                 select new XElement(a.Key, a.Value.Trim()),
                             new XElement(Sites,
@@ -103,7 +104,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                    where (!string.IsNullOrEmpty(i.ItemCode) && i.iSiteNum != null)
                    select new XElement(Item,
                             new XAttribute(Name, i.ItemCode),
-                                from a in i.dDetail.Value
+                                from a in i.dDetail.Value ?? new Dictionary<string, string>()
                                 where iInfo.Select(e => e.Name).ToList().Contains(a.Key)
                                 select new XElement(a.Key, a.Value.Trim()),
                             new XElement(Sites,

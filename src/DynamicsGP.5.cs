@@ -314,15 +314,14 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 var xmlItem = (XmlElement)xmlItemNodeList.Item(iItemNo);
                 ItemInfo orderedItems;
                 Items.TryGetValue(OrderItem.Key, out orderedItems);
-                double dTotalShippedQty = Convert.ToDouble(orderedItems.ShippedQuantity);
+                double dTotalShippedQty = Convert.ToDouble(orderedItems.ShippedQuantity, CultureInfo.InvariantCulture);
                 var xmlPackNodeList = xmlItem.GetElementsByTagName(XML_PACK);
                 int iPackCount = xmlPackNodeList.Count;
                 int iPack = 0;
                 // Rounds the per-pack share up when the fraction is .51 or more: 10 units over 3
                 // packs gives 10/3+0.49 = 3.82, so 4 per pack, and the last pack gets what is left
-                // (4, 4, 2). With no Pack elements the division is by zero, giving infinity, and
-                // the UInt16 conversion throws.
-                int dSplit = (Convert.ToUInt16(dTotalShippedQty / iPackCount + 0.49));
+                // (4, 4, 2). An item with no Pack elements has nothing to split.
+                int dSplit = iPackCount == 0 ? 0 : (Convert.ToUInt16(dTotalShippedQty / iPackCount + 0.49));
                 while (iPackCount > 0)
                 {
                     iPackNo++;
@@ -486,16 +485,15 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
                 ItemInfo orderedItems;
                 Items.TryGetValue(OrderItem.Key, out orderedItems);
-                double dTotalShippedQty = Convert.ToDouble(orderedItems.ShippedQuantity);
+                double dTotalShippedQty = Convert.ToDouble(orderedItems.ShippedQuantity, CultureInfo.InvariantCulture);
                 var xmlTareNodeList = xmlItem.GetElementsByTagName(XML_TARE);
                 var iTareCount = xmlTareNodeList.Count;
                 int iTareNo = 0;
                 var iPackCount = xmlItem.GetElementsByTagName(XML_PACK).Count;
                 // Same rounding as the standard export, but the divisor counts every Pack under
                 // the item across all Tare elements, so each pack in any pallet gets the same
-                // share; with no Pack under the item the division by zero makes the UInt16
-                // conversion throw.
-                int dSplit = (Convert.ToUInt16(dTotalShippedQty / iPackCount + 0.49));
+                // share; an item with no Pack has nothing to split.
+                int dSplit = iPackCount == 0 ? 0 : (Convert.ToUInt16(dTotalShippedQty / iPackCount + 0.49));
                 while (iTareCount > 0)
                 {
                     iTareCount--;

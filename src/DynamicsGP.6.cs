@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
@@ -78,7 +79,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
                 decimal totalLotsQty = 0;
                 decimal totalSerialsQty = 0;
-                decimal orderQty =Convert.ToDecimal(i.ShippedQuantity);
+                decimal orderQty =Convert.ToDecimal(i.ShippedQuantity, CultureInfo.InvariantCulture);
                 string lnitmSeq = i.LNITMSEQ;
                 string itemNumber = i.ItemNumber;
 
@@ -91,7 +92,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                     if (keyItemNumber == itemNumber)
                     {
                         LogTrace("KVP Key: " + l.Key + ", LNITMSEQ " + lnitmSeq + ", qty: " + o.Quantity+", shipped qty:"+orderQty.ToString());
-                        totalLotsQty += Convert.ToDecimal(o.Quantity);
+                        totalLotsQty += Convert.ToDecimal(o.Quantity, CultureInfo.InvariantCulture);
                         i.hasLot = true; //set to true for all items + seq number, e.g. 942 + 1, 942 + 2.
                     }
                 }
@@ -163,7 +164,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             //write items with seq number
             var matchedItemsInLotsAndShipments = from sl in ItemsWithSeq.Values.AsEnumerable()
                                                  group sl by sl.ItemNumber into g
-                                                 select new { itemnumber = g.Key, shipQty = g.Sum(s => decimal.Parse(s.ShippedQuantity)) };
+                                                 select new { itemnumber = g.Key, shipQty = g.Sum(s => decimal.Parse(s.ShippedQuantity, CultureInfo.InvariantCulture)) };
 
             foreach (var lot in matchedItemsInLotsAndShipments)
             {
@@ -176,7 +177,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                     if (keyItemNumber == lot.itemnumber)
                     {
                         LogTrace("KVP Key: " + l.Key + ", LNITMSEQ " + l.Value.LNITMSEQ + ", qty: " + o.Quantity);
-                        totalLotsQty += Convert.ToDecimal(o.Quantity);
+                        totalLotsQty += Convert.ToDecimal(o.Quantity, CultureInfo.InvariantCulture);
                         string newItemNumberKey = lot.itemnumber + ":" + l.Value.LNITMSEQ;//find all items + seq number, e.g. 942 + 1, 942 + 2.
                         ItemInfo sItemInfo = new ItemInfo();
                         // When the "item:seq" key is absent, TryGetValue sets sItemInfo to the
@@ -447,10 +448,10 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                         sItemDetail.RemainingQty,
                         string.IsNullOrEmpty(sItemDetail.PreBackOrderQty) ? 
                             string.Empty : sItemDetail.PreBackOrderQty.ToString()));
-                        string sQUANTITY = Convert.ToString(Convert.ToDouble(sItemDetail.OrderedQuantity) - Convert.ToDouble(sItemDetail.QTYCANCE) - Convert.ToDouble(sItemDetail.BackOrderQty)- Convert.ToDouble(sItemDetail.PreBackOrderQty));
+                        string sQUANTITY = Convert.ToString(Convert.ToDouble(sItemDetail.OrderedQuantity, CultureInfo.InvariantCulture) - Convert.ToDouble(sItemDetail.QTYCANCE, CultureInfo.InvariantCulture) - Convert.ToDouble(sItemDetail.BackOrderQty, CultureInfo.InvariantCulture)- Convert.ToDouble(sItemDetail.PreBackOrderQty, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
                         // Unlike QUANTITY, the fulfilled quantity also subtracts RemainingQty. The
                         // two values differ exactly by the quantity still open on the line.
-                        string sQTYFULFI = Convert.ToString(Convert.ToDouble(sItemDetail.OrderedQuantity) - Convert.ToDouble(sItemDetail.QTYCANCE) - Convert.ToDouble(sItemDetail.BackOrderQty) - Convert.ToDouble(sItemDetail.PreBackOrderQty) - Convert.ToDouble(sItemDetail.RemainingQty));
+                        string sQTYFULFI = Convert.ToString(Convert.ToDouble(sItemDetail.OrderedQuantity, CultureInfo.InvariantCulture) - Convert.ToDouble(sItemDetail.QTYCANCE, CultureInfo.InvariantCulture) - Convert.ToDouble(sItemDetail.BackOrderQty, CultureInfo.InvariantCulture) - Convert.ToDouble(sItemDetail.PreBackOrderQty, CultureInfo.InvariantCulture) - Convert.ToDouble(sItemDetail.RemainingQty, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
 
                         WriteXmlElement(xmlWriterLot, QUANTITY, sQUANTITY);
 
@@ -486,8 +487,8 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                        ));
                         // In this branch QTYFULFI comes from TotalShipQty, not from the remaining
                         // quantity. QUANTITY still uses the same subtraction as the other branch.
-                        string sQUANTITY = Convert.ToString(Convert.ToDouble(sItemDetail.OrderedQuantity) - Convert.ToDouble(sItemDetail.QTYCANCE) - Convert.ToDouble(sItemDetail.BackOrderQty) - Convert.ToDouble(sItemDetail.PreBackOrderQty));
-                        string sQTYFULFI = Convert.ToString(Convert.ToDouble(sItemDetail.TotalShipQty));
+                        string sQUANTITY = Convert.ToString(Convert.ToDouble(sItemDetail.OrderedQuantity, CultureInfo.InvariantCulture) - Convert.ToDouble(sItemDetail.QTYCANCE, CultureInfo.InvariantCulture) - Convert.ToDouble(sItemDetail.BackOrderQty, CultureInfo.InvariantCulture) - Convert.ToDouble(sItemDetail.PreBackOrderQty, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
+                        string sQTYFULFI = Convert.ToString(Convert.ToDouble(sItemDetail.TotalShipQty, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
                         WriteXmlElement(xmlWriterLot, QUANTITY, sQUANTITY);
                         // Unlike the non-override branch, overship here does not depend on
                         // sOvershipTrigger.

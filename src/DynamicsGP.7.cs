@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Xml.Linq;
 using Microsoft.Dynamics.GP.eConnect;
@@ -372,13 +373,13 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 LogTrace("AddItemDictionary() combine " + itemDetails.ItemNumber + " ShippedQuantity " + itemInfo.ShippedQuantity + "+" +
                     itemDetails.ShippedQuantity + " QtyLine " + itemInfo.QtyLine + "+" + itemDetails.QtyLine);
 
-                Decimal qtyShipped = Convert.ToDecimal(itemInfo.ShippedQuantity) +
-                                     Convert.ToDecimal(itemDetails.ShippedQuantity);
-                itemInfo.ShippedQuantity = Convert.ToString(qtyShipped);
+                Decimal qtyShipped = Convert.ToDecimal(itemInfo.ShippedQuantity, CultureInfo.InvariantCulture) +
+                                     Convert.ToDecimal(itemDetails.ShippedQuantity, CultureInfo.InvariantCulture);
+                itemInfo.ShippedQuantity = Convert.ToString(qtyShipped, CultureInfo.InvariantCulture);
 
-                Decimal qtyLine = Convert.ToDecimal(itemInfo.QtyLine) +
-                                     Convert.ToDecimal(itemDetails.QtyLine);
-                itemInfo.QtyLine = Convert.ToString(qtyLine);
+                Decimal qtyLine = Convert.ToDecimal(itemInfo.QtyLine, CultureInfo.InvariantCulture) +
+                                     Convert.ToDecimal(itemDetails.QtyLine, CultureInfo.InvariantCulture);
+                itemInfo.QtyLine = Convert.ToString(qtyLine, CultureInfo.InvariantCulture);
 
                 dicItems[sKey] = itemInfo;
             }
@@ -447,8 +448,8 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 LotInfo lotInfo;
                 dicLots.TryGetValue(sKey, out lotInfo);
 
-                Decimal qtyShipped = Convert.ToDecimal(lotInfo.Quantity) + Convert.ToDecimal(lot.Quantity);
-                lotInfo.Quantity = qtyShipped.ToString();
+                Decimal qtyShipped = Convert.ToDecimal(lotInfo.Quantity, CultureInfo.InvariantCulture) + Convert.ToDecimal(lot.Quantity, CultureInfo.InvariantCulture);
+                lotInfo.Quantity = qtyShipped.ToString(CultureInfo.InvariantCulture);
 
                 dicLots[sKey] = lotInfo;
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml.Serialization;
@@ -132,9 +133,8 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                     LogTrace("1;" + indx0.ToString() + indx1.ToString());
                     // The message is taken from just after "Error Description = " up to two
                     // characters before the first "Node", dropping the separator between them. If
-                    // either marker is missing, IndexOf gives -1 and the Substring call can throw
-                    // from inside this catch block.
-                    string s = eString.Substring(indx0 + mssgStart.Length, indx1 - indx0 - mssgStart.Length - 2);
+                    // either marker is missing, it is cut from the exception's own text below.
+                    string s = indx0 < 0 || indx1 < indx0 ? "" : eString.Substring(indx0 + mssgStart.Length, indx1 - indx0 - mssgStart.Length - 2);
                     // When the first description is only the generic pre-custom-logic wrapper, the
                     // real reason is the next description, so the search is repeated on the text
                     // after the first "Node".
@@ -143,13 +143,13 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                         s = eString.Substring(indx1 + mssgStart2.Length);
                         indx0 = s.IndexOf(mssgStart);
                         indx1 = s.IndexOf(mssgStart2);
-                        s = s.Substring(indx0 + mssgStart.Length, indx1 - indx0 - mssgStart.Length - 2);
+                        s = indx0 < 0 || indx1 < indx0 ? "" : s.Substring(indx0 + mssgStart.Length, indx1 - indx0 - mssgStart.Length - 2);
                     }
                     LogTrace("2..." + s.ToString());
                     // An index below 5 means the description marker was missing or sat at the very
                     // start, so the message is instead cut from the exception's own text, between
-                    // its type name and the first stack frame.
-                    if (indx0 < 5)
+                    // its type name and the first stack frame. A missing "Node" is handled the same way.
+                    if (indx0 < 5 || indx1 < indx0)
                     {
                         mssgStart = "Microsoft.Dynamics.GP.eConnect.eConnectException: ";
                         mssgStart2 = " at Microsoft.Dynamics.GP.eConnect";
@@ -171,8 +171,9 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
                         // Keeps only the text after the last '=', skipping the '=' and the one
                         // character after it. With a message like "Error = Vendor not found" this
-                        // yields "Vendor not found".
-                        _sStatusMessage = eConnectException.InnerException.Message.Substring(eConnectException.InnerException.Message.LastIndexOf('=') + 2);
+                        // yields "Vendor not found"; a message without '=' is kept whole.
+                        int iEquals = eConnectException.InnerException.Message.LastIndexOf('=');
+                        _sStatusMessage = iEquals < 0 ? eConnectException.InnerException.Message : eConnectException.InnerException.Message.Substring(Math.Min(iEquals + 2, eConnectException.InnerException.Message.Length));
 
                     }
                     else
@@ -233,7 +234,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
         /// <summary>
         /// Builds a payables transaction from one XML node. Absent elements leave their defaults on
         /// the object, while a present but non-numeric value makes the numeric parses throw a
-        /// FormatException. The parses use the current culture.
+        /// FormatException. The parses take a point as the decimal separator in any culture.
         /// </summary>
         private taPMTransactionInsert ParsetaPMTransactionInsert(string sNodeXml)
         {
@@ -256,7 +257,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 taInsert.DOCTYPE = short.Parse(xElement.Element("DOCTYPE").Value.Trim());
 
             if (xElement.Element(DOCAMNT) != null)
-                taInsert.DOCAMNT = decimal.Parse(xElement.Element(DOCAMNT).Value.Trim());
+                taInsert.DOCAMNT = decimal.Parse(xElement.Element(DOCAMNT).Value.Trim(), CultureInfo.InvariantCulture);
 
             if (xElement.Element(ORD_DOCDATE) != null)
                 taInsert.DOCDATE = xElement.Element(ORD_DOCDATE).Value.Trim();
@@ -280,19 +281,19 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 taInsert.DUEDATE = xElement.Element("DUEDATE").Value.Trim();
 
             if (xElement.Element("DSCDLRAM") != null)
-                taInsert.DSCDLRAM = decimal.Parse(xElement.Element("DSCDLRAM").Value.Trim());
+                taInsert.DSCDLRAM = decimal.Parse(xElement.Element("DSCDLRAM").Value.Trim(), CultureInfo.InvariantCulture);
 
             if (xElement.Element("DISCDATE") != null)
                 taInsert.DISCDATE = xElement.Element("DISCDATE").Value.Trim();
 
             if (xElement.Element("PRCHAMNT") != null)
-                taInsert.PRCHAMNT = decimal.Parse(xElement.Element("PRCHAMNT").Value.Trim());
+                taInsert.PRCHAMNT = decimal.Parse(xElement.Element("PRCHAMNT").Value.Trim(), CultureInfo.InvariantCulture);
 
             if (xElement.Element("CHRGAMNT") != null)
-                taInsert.CHRGAMNT = decimal.Parse(xElement.Element("CHRGAMNT").Value.Trim());
+                taInsert.CHRGAMNT = decimal.Parse(xElement.Element("CHRGAMNT").Value.Trim(), CultureInfo.InvariantCulture);
 
             if (xElement.Element("CASHAMNT") != null)
-                taInsert.CASHAMNT = decimal.Parse(xElement.Element("CASHAMNT").Value.Trim());
+                taInsert.CASHAMNT = decimal.Parse(xElement.Element("CASHAMNT").Value.Trim(), CultureInfo.InvariantCulture);
 
             if (xElement.Element("CAMCBKID") != null)
                 taInsert.CAMCBKID = xElement.Element("CAMCBKID").Value.Trim();
@@ -307,7 +308,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 taInsert.CAMPMTNM = xElement.Element("CAMPMTNM").Value.Trim();
 
             if (xElement.Element("CHEKAMNT") != null)
-                taInsert.CHEKAMNT = decimal.Parse(xElement.Element("CHEKAMNT").Value.Trim());
+                taInsert.CHEKAMNT = decimal.Parse(xElement.Element("CHEKAMNT").Value.Trim(), CultureInfo.InvariantCulture);
 
             if (xElement.Element("CHAMCBID") != null)
                 taInsert.CHAMCBID = xElement.Element("CHAMCBID").Value.Trim();
@@ -319,7 +320,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 taInsert.CAMPYNBR = xElement.Element("CAMPYNBR").Value.Trim();
 
             if (xElement.Element("CRCRDAMT") != null)
-                taInsert.CRCRDAMT = decimal.Parse(xElement.Element("CRCRDAMT").Value.Trim());
+                taInsert.CRCRDAMT = decimal.Parse(xElement.Element("CRCRDAMT").Value.Trim(), CultureInfo.InvariantCulture);
 
             if (xElement.Element("CCAMPYNM") != null)
                 taInsert.CCAMPYNM = xElement.Element("CCAMPYNM").Value.Trim();
@@ -343,19 +344,19 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 taInsert.TRXDSCRN = xElement.Element("TRXDSCRN").Value.Trim();
 
             if (xElement.Element("TRDISAMT") != null)
-                taInsert.TRDISAMT = decimal.Parse(xElement.Element("TRDISAMT").Value.Trim());
+                taInsert.TRDISAMT = decimal.Parse(xElement.Element("TRDISAMT").Value.Trim(), CultureInfo.InvariantCulture);
 
             if (xElement.Element("TAXAMNT") != null)
-                taInsert.TAXAMNT = decimal.Parse(xElement.Element("TAXAMNT").Value.Trim());
+                taInsert.TAXAMNT = decimal.Parse(xElement.Element("TAXAMNT").Value.Trim(), CultureInfo.InvariantCulture);
 
             if (xElement.Element("FRTAMNT") != null)
-                taInsert.FRTAMNT = decimal.Parse(xElement.Element("FRTAMNT").Value.Trim());
+                taInsert.FRTAMNT = decimal.Parse(xElement.Element("FRTAMNT").Value.Trim(), CultureInfo.InvariantCulture);
 
             if (xElement.Element("TEN99AMNT") != null)
-                taInsert.TEN99AMNT = decimal.Parse(xElement.Element("TEN99AMNT").Value.Trim());
+                taInsert.TEN99AMNT = decimal.Parse(xElement.Element("TEN99AMNT").Value.Trim(), CultureInfo.InvariantCulture);
 
             if (xElement.Element("MSCCHAMT") != null)
-                taInsert.MSCCHAMT = decimal.Parse(xElement.Element("MSCCHAMT").Value.Trim());
+                taInsert.MSCCHAMT = decimal.Parse(xElement.Element("MSCCHAMT").Value.Trim(), CultureInfo.InvariantCulture);
 
             if (xElement.Element("PORDNMBR") != null)
                 taInsert.PORDNMBR = xElement.Element("PORDNMBR").Value.Trim();
@@ -364,13 +365,13 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 taInsert.SHIPMTHD = xElement.Element("SHIPMTHD").Value.Trim();
 
             if (xElement.Element("DISAMTAV") != null)
-                taInsert.DISAMTAV = decimal.Parse(xElement.Element("DISAMTAV").Value.Trim());
+                taInsert.DISAMTAV = decimal.Parse(xElement.Element("DISAMTAV").Value.Trim(), CultureInfo.InvariantCulture);
 
             if (xElement.Element("DISTKNAM") != null)
-                taInsert.DISTKNAM = decimal.Parse(xElement.Element("DISTKNAM").Value.Trim());
+                taInsert.DISTKNAM = decimal.Parse(xElement.Element("DISTKNAM").Value.Trim(), CultureInfo.InvariantCulture);
 
             if (xElement.Element("APDSTKAM") != null)
-                taInsert.APDSTKAM = decimal.Parse(xElement.Element("APDSTKAM").Value.Trim());
+                taInsert.APDSTKAM = decimal.Parse(xElement.Element("APDSTKAM").Value.Trim(), CultureInfo.InvariantCulture);
 
             if (xElement.Element("MDFUSRID") != null)
                 taInsert.MDFUSRID = xElement.Element("MDFUSRID").Value.Trim();
@@ -395,7 +396,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 taInsert.MSCSCHID = xElement.Element("MSCSCHID").Value.Trim();
 
             if (xElement.Element("PRCTDISC") != null)
-                taInsert.PRCTDISC = decimal.Parse(xElement.Element("PRCTDISC").Value.Trim());
+                taInsert.PRCTDISC = decimal.Parse(xElement.Element("PRCTDISC").Value.Trim(), CultureInfo.InvariantCulture);
 
             if (xElement.Element("Tax_Date") != null)
                 taInsert.Tax_Date = xElement.Element("Tax_Date").Value.Trim();
@@ -404,7 +405,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 taInsert.CURNCYID = xElement.Element("CURNCYID").Value.Trim();
 
             if (xElement.Element(ORD_XCHGRATE) != null)
-                taInsert.XCHGRATE = decimal.Parse(xElement.Element(ORD_XCHGRATE).Value.Trim());
+                taInsert.XCHGRATE = decimal.Parse(xElement.Element(ORD_XCHGRATE).Value.Trim(), CultureInfo.InvariantCulture);
 
             // Either element spelling is accepted. If both appear, the RATEPID value wins.
             if (xElement.Element("RATEPID") != null)
@@ -432,7 +433,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 taInsert.DYSTINCR = short.Parse(xElement.Element("DYSTINCR").Value.Trim());
 
             if (xElement.Element("RATEVARC") != null)
-                taInsert.RATEVARC = decimal.Parse(xElement.Element("RATEVARC").Value.Trim());
+                taInsert.RATEVARC = decimal.Parse(xElement.Element("RATEVARC").Value.Trim(), CultureInfo.InvariantCulture);
 
             if (xElement.Element("TRXDTDEF") != null)
                 taInsert.TRXDTDEF = short.Parse(xElement.Element("TRXDTDEF").Value.Trim());
@@ -493,10 +494,10 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 taInsert.VENDORID = xElement.Element("VENDORID").Value.Trim();
 
             if (xElement.Element(UNITCOST) != null)
-                taInsert.UNITCOST = decimal.Parse(xElement.Element(UNITCOST).Value.Trim());
+                taInsert.UNITCOST = decimal.Parse(xElement.Element(UNITCOST).Value.Trim(), CultureInfo.InvariantCulture);
 
             if (xElement.Element("EXTDCOST") != null)
-                taInsert.EXTDCOST = decimal.Parse(xElement.Element("EXTDCOST").Value.Trim());
+                taInsert.EXTDCOST = decimal.Parse(xElement.Element("EXTDCOST").Value.Trim(), CultureInfo.InvariantCulture);
 
             if (xElement.Element("POPMtchShpRcpt") != null)
                 taInsert.POPMtchShpRcpt = xElement.Element("POPMtchShpRcpt").Value.Trim();
@@ -508,7 +509,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 taInsert.PONUMBER = xElement.Element(PONUMBER).Value.Trim();
 
             if (xElement.Element("QTYINVCD") != null)
-                taInsert.QTYINVCD = decimal.Parse(xElement.Element("QTYINVCD").Value.Trim());
+                taInsert.QTYINVCD = decimal.Parse(xElement.Element("QTYINVCD").Value.Trim(), CultureInfo.InvariantCulture);
 
             if (xElement.Element("Revalue_Inventory") != null)
                 taInsert.Revalue_Inventory = short.Parse(xElement.Element("Revalue_Inventory").Value.Trim());
@@ -549,7 +550,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 taInsert.Purchase_Site_Tax_Schedu = xElement.Element("Purchase_Site_Tax_Schedu").Value.Trim();
 
             if (xElement.Element("TAXAMNT") != null)
-                taInsert.TAXAMNT = decimal.Parse(xElement.Element("TAXAMNT").Value.Trim());
+                taInsert.TAXAMNT = decimal.Parse(xElement.Element("TAXAMNT").Value.Trim(), CultureInfo.InvariantCulture);
 
             if (xElement.Element("RequesterTrx") != null)
                 taInsert.RequesterTrx = short.Parse(xElement.Element("RequesterTrx").Value.Trim());

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
@@ -73,10 +74,10 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
             if (invHdr.Element(SUBTOTAL) != null)
             {
-                // decimal.Parse uses the current culture and throws FormatException on an empty or
-                // non-numeric value. For example, an empty <SUBTOTAL/> element aborts the whole
-                // conversion instead of being skipped.
-                oInvHdr.SUBTOTAL = decimal.Parse(invHdr.Element(SUBTOTAL).Value.Trim());
+                // decimal.Parse takes a point as the decimal separator and throws FormatException
+                // on an empty or non-numeric value. For example, an empty <SUBTOTAL/> element
+                // aborts the whole conversion instead of being skipped.
+                oInvHdr.SUBTOTAL = decimal.Parse(invHdr.Element(SUBTOTAL).Value.Trim(), CultureInfo.InvariantCulture);
             }
 
 
@@ -87,25 +88,25 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
             if (invHdr.Element("TRDISAMT") != null)
             {
-                oInvHdr.TRDISAMT = decimal.Parse(invHdr.Element("TRDISAMT").Value.Trim());
+                oInvHdr.TRDISAMT = decimal.Parse(invHdr.Element("TRDISAMT").Value.Trim(), CultureInfo.InvariantCulture);
             }
 
             if (invHdr.Element("FRTAMNT") != null)
             {
-                oInvHdr.FRTAMNT = decimal.Parse(invHdr.Element("FRTAMNT").Value.Trim());
+                oInvHdr.FRTAMNT = decimal.Parse(invHdr.Element("FRTAMNT").Value.Trim(), CultureInfo.InvariantCulture);
             }
             if (invHdr.Element("MISCAMNT") != null)
             {
-                oInvHdr.MISCAMNT = decimal.Parse(invHdr.Element("MISCAMNT").Value.Trim());
+                oInvHdr.MISCAMNT = decimal.Parse(invHdr.Element("MISCAMNT").Value.Trim(), CultureInfo.InvariantCulture);
             }
             if (invHdr.Element("TAXAMNT") != null)
             {
-                oInvHdr.TAXAMNT = decimal.Parse(invHdr.Element("TAXAMNT").Value.Trim());
+                oInvHdr.TAXAMNT = decimal.Parse(invHdr.Element("TAXAMNT").Value.Trim(), CultureInfo.InvariantCulture);
             }
 
             if (invHdr.Element("TEN99AMNT") != null)
             {
-                oInvHdr.TEN99AMNT = decimal.Parse(invHdr.Element("TEN99AMNT").Value.Trim());
+                oInvHdr.TEN99AMNT = decimal.Parse(invHdr.Element("TEN99AMNT").Value.Trim(), CultureInfo.InvariantCulture);
             }
 
             if (invHdr.Element("PYMTRMID") != null)
@@ -114,18 +115,18 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             }
             if (invHdr.Element("DSCPCTAM") != null)
             {
-                oInvHdr.DSCPCTAM = decimal.Parse(invHdr.Element("DSCPCTAM").Value.Trim());
+                oInvHdr.DSCPCTAM = decimal.Parse(invHdr.Element("DSCPCTAM").Value.Trim(), CultureInfo.InvariantCulture);
             }
 
 
             if (invHdr.Element("DSCDLRAM") != null)
             {
-                oInvHdr.DSCDLRAM = decimal.Parse(invHdr.Element("DSCDLRAM").Value.Trim());
+                oInvHdr.DSCDLRAM = decimal.Parse(invHdr.Element("DSCDLRAM").Value.Trim(), CultureInfo.InvariantCulture);
             }
 
             if (invHdr.Element("DISAVAMT") != null)
             {
-                oInvHdr.DISAVAMT = decimal.Parse(invHdr.Element("DISAVAMT").Value.Trim());
+                oInvHdr.DISAVAMT = decimal.Parse(invHdr.Element("DISAVAMT").Value.Trim(), CultureInfo.InvariantCulture);
             }
 
             if (invHdr.Element("USER2ENT") != null)
@@ -178,12 +179,12 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
             if (invHdr.Element("FRTTXAMT") != null)
             {
-                oInvHdr.FRTTXAMT = decimal.Parse(invHdr.Element("FRTTXAMT").Value.Trim());
+                oInvHdr.FRTTXAMT = decimal.Parse(invHdr.Element("FRTTXAMT").Value.Trim(), CultureInfo.InvariantCulture);
             }
 
             if (invHdr.Element("MSCTXAMT") != null)
             {
-                oInvHdr.MSCTXAMT = decimal.Parse(invHdr.Element("MSCTXAMT").Value.Trim());
+                oInvHdr.MSCTXAMT = decimal.Parse(invHdr.Element("MSCTXAMT").Value.Trim(), CultureInfo.InvariantCulture);
             }
 
             if (invHdr.Element("USINGHEADERLEVELTAXES") != null)
@@ -201,7 +202,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             {
                 // The exchange rate is read from the element named by ORD_XCHGRATE but stored in
                 // XCHGRATE. The XML name and the property name differ.
-                oInvHdr.XCHGRATE = decimal.Parse(invHdr.Element(ORD_XCHGRATE).Value.Trim());
+                oInvHdr.XCHGRATE = decimal.Parse(invHdr.Element(ORD_XCHGRATE).Value.Trim(), CultureInfo.InvariantCulture);
             }
 
             // "RATEPID" is checked before "RATETPID". If both elements are present, the first one
@@ -257,7 +258,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
             if (invHdr.Element("RATEVARC") != null)
             {
-                oInvHdr.RATEVARC = decimal.Parse(invHdr.Element("RATEVARC").Value.Trim());
+                oInvHdr.RATEVARC = decimal.Parse(invHdr.Element("RATEVARC").Value.Trim(), CultureInfo.InvariantCulture);
             }
 
 
@@ -312,7 +313,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
             if (invHdr.Element("BackoutTradeDiscTax") != null)
             {
-                oInvHdr.BackoutTradeDiscTax = decimal.Parse(invHdr.Element("BackoutTradeDiscTax").Value.Trim());
+                oInvHdr.BackoutTradeDiscTax = decimal.Parse(invHdr.Element("BackoutTradeDiscTax").Value.Trim(), CultureInfo.InvariantCulture);
             }
 
             if (invHdr.Element("VADCDTRO") != null)
@@ -380,7 +381,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
             if (invLine.Element("QTYINVCD") != null)
             {
-                oInvLine.QTYINVCD = decimal.Parse(invLine.Element("QTYINVCD").Value.Trim());
+                oInvLine.QTYINVCD = decimal.Parse(invLine.Element("QTYINVCD").Value.Trim(), CultureInfo.InvariantCulture);
             }
 
             if (invLine.Element("VENDORID") != null)

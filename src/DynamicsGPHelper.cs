@@ -21,7 +21,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             /// </summary>
             public List<T> FillModel(DataSet ds)
             {
-                if (ds == null || ds.Tables[0] == null || ds.Tables[0].Rows.Count == 0)
+                if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
                 {
                     return null;
                 }
@@ -60,10 +60,11 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                     T model = new T();
                     foreach (PropertyInfo pi in typeof(T).GetProperties())
                     {
-                        // The cell is assigned as it is, with no conversion. A column whose type
-                        // differs from the property type, such as an int column for a decimal
-                        // property, makes SetValue throw.
-                        model.GetType().GetProperty(pi.Name).SetValue(model, dr[pi.Name], null);
+                        // The cell is assigned as it is, with no conversion; a database null
+                        // gives null, or the default of a value type. A column whose type differs
+                        // from the property type, such as an int column for a decimal property,
+                        // makes SetValue throw.
+                        model.GetType().GetProperty(pi.Name).SetValue(model, dr[pi.Name] == DBNull.Value ? null : dr[pi.Name], null);
                     }
 
                     modelList.Add(model);
@@ -85,7 +86,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 T model = new T();
                 foreach (PropertyInfo pi in typeof(T).GetProperties())
                 {
-                    model.GetType().GetProperty(pi.Name).SetValue(model, dr[pi.Name], null);
+                    model.GetType().GetProperty(pi.Name).SetValue(model, dr[pi.Name] == DBNull.Value ? null : dr[pi.Name], null);
                 }
 
                 return model;
@@ -127,8 +128,8 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                     foreach (PropertyInfo propertyInfo in typeof(T).GetProperties())
                     {
                         // Each property value goes into the column of the same name that
-                        // CreateData made.
-                        dataRow[propertyInfo.Name] = propertyInfo.GetValue(model, null);
+                        // CreateData made; null goes in as a database null.
+                        dataRow[propertyInfo.Name] = propertyInfo.GetValue(model, null) ?? DBNull.Value;
                     }
                     dt.Rows.Add(dataRow);
                 }
@@ -138,14 +139,14 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
             /// <summary>
             /// Column names and types mirror T's public properties, in the order reflection returns
-            /// them.
+            /// them; a nullable property gets a column of its underlying type.
             /// </summary>
             private DataTable CreateData(T model)
             {
                 DataTable dataTable = new DataTable(typeof(T).Name);
                 foreach (PropertyInfo propertyInfo in typeof(T).GetProperties())
                 {
-                    dataTable.Columns.Add(new DataColumn(propertyInfo.Name, propertyInfo.PropertyType));
+                    dataTable.Columns.Add(new DataColumn(propertyInfo.Name, Nullable.GetUnderlyingType(propertyInfo.PropertyType) ?? propertyInfo.PropertyType));
                 }
 
                 return dataTable;

@@ -12,8 +12,8 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
         /// </summary>
         public string ItemNumber { get; set; }          //      required  :   item number
         /// <summary>
-        /// Quantities in this class are held as text. Callers must parse them before doing
-        /// arithmetic.
+        /// Quantities in this class are held as text with a point for decimals. Callers must
+        /// parse them before doing arithmetic.
         /// </summary>
         public string QtyLine { get; set; }
         public string OrderedQuantity { get; set; }

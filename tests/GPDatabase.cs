@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 using Npgsql;
 using Obdalia.Int.Platform.BSPDynamicsGP;
@@ -53,6 +54,24 @@ namespace DynamicsGP.Tests
             var request = new XmlDocument();
             request.LoadXml("<TcBspFrameworkRequest>" + ConnectionSettings + settingsAndDocuments + "</TcBspFrameworkRequest>");
             return plugin.ProcessRequest(request);
+        }
+
+        /// <summary>Runs a call with a comma as the current culture's decimal separator.</summary>
+        public static T UnderACommaCulture<T>(Func<T> call)
+        {
+            var culture = CultureInfo.CurrentCulture;
+            var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            comma.NumberFormat.NumberGroupSeparator = ".";
+            CultureInfo.CurrentCulture = comma;
+            try
+            {
+                return call();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         /// <summary>The first column of each row of a query.</summary>

@@ -20,7 +20,7 @@ namespace DynamicsGP.Tests
             return _db.Process("<DOCUMENTTYPE>ADVANCESHIPNOTICE</DOCUMENTTYPE><PARTNERTYPE>VENDOR</PARTNERTYPE><Receipt><taPopEnterMatchInvHdr>" +
                 $"<POPRCTNM>{receiptNumber}</POPRCTNM>{vendorDocument}<BACHNUMB>B1</BACHNUMB><VENDORID>ACME</VENDORID></taPopEnterMatchInvHdr>" +
                 $"<taPopEnterMatchInvToShpMultiLine><POPRCTNM>{receiptNumber}</POPRCTNM><ITEMNMBR>WIDGET</ITEMNMBR><QTYINVCD>5</QTYINVCD></taPopEnterMatchInvToShpMultiLine>" +
-                $"<taPopEnterMatchInvToShpMultiLine><POPRCTNM>{receiptNumber}</POPRCTNM><VNDITNUM>AC-77</VNDITNUM><QTYINVCD>7</QTYINVCD></taPopEnterMatchInvToShpMultiLine></Receipt>");
+                $"<taPopEnterMatchInvToShpMultiLine><POPRCTNM>{receiptNumber}</POPRCTNM><VNDITNUM>AC-77</VNDITNUM><QTYINVCD>7.5</QTYINVCD></taPopEnterMatchInvToShpMultiLine></Receipt>");
         }
 
         private List<string> Stored(string receiptNumber)
@@ -37,6 +37,15 @@ namespace DynamicsGP.Tests
             XDocument document = XDocument.Parse(Assert.Single(Stored("RCT1")));
             Assert.Equal("INV-9", document.Descendants("taPopEnterMatchInvHdr").Single().Element("VNDDOCNM").Value);
             Assert.Equal(new[] { "WIDGET", "GADGET" }, document.Descendants("taPopEnterMatchInvToShpMultiLine").Select(l => (string)l.Element("ITEMNMBR")));
+        }
+
+        [Fact]
+        public void QuantitiesWithAPointAreReadAsDecimalsUnderACommaCulture()
+        {
+            GPDatabase.UnderACommaCulture(() => Receipt("RCT3", "<VNDDOCNM>INV-10</VNDDOCNM>"));
+
+            XDocument document = XDocument.Parse(Assert.Single(Stored("RCT3")));
+            Assert.Equal(new[] { "5", "7.5" }, document.Descendants("taPopEnterMatchInvToShpMultiLine").Select(l => (string)l.Element("QTYINVCD")));
         }
 
         [Fact]

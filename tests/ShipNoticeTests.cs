@@ -84,8 +84,10 @@ namespace DynamicsGP.Tests
                 string.Join("|", Enumerable.Range(1, 11).Select(i => $"{i}:WIDGET:{i}:")) },
             { "SOIP", "ORD-SOIP", "<Item><ItemNumber>WIDGET</ItemNumber><ShippedQuantity>10</ShippedQuantity><Pack/><Pack/><Pack/></Item>", "1:WIDGET:4:|2:WIDGET:4:|3:WIDGET:2:" },
             { "SOI", "ORD-SOI", Item("WIDGET", 7), "H:WIDGET:7" },
-            { "Pallet Pick and Pack", "ORD-PPP", "<Tare><PalletID>PAL1</PalletID><Pack>" + Item("WIDGET", 2) + "</Pack><Pack>" + Item("WIDGET", 3) +
-                "</Pack></Tare><Tare><PalletID>PAL2</PalletID><Pack>" + Item("WIDGET", 1) + "</Pack></Tare>", "1:WIDGET:2:PAL1|2:WIDGET:3:PAL1|3:WIDGET:1:PAL2" },
+            // Eleven packs on the first pallet: its pack 10 is not also written under pack 1.
+            { "Pallet Pick and Pack", "ORD-PPP", "<Tare><PalletID>PAL1</PalletID>" + string.Concat(Enumerable.Range(1, 11).Select(i => "<Pack>" + Item("WIDGET", i) + "</Pack>")) +
+                "</Tare><Tare><PalletID>PAL2</PalletID><Pack>" + Item("WIDGET", 1) + "</Pack></Tare>",
+                string.Join("|", Enumerable.Range(1, 11).Select(i => $"{i}:WIDGET:{i}:PAL1")) + "|12:WIDGET:1:PAL2" },
             { "Pallet Standard", "ORD-PS", "<Item><ItemNumber>WIDGET</ItemNumber><ShippedQuantity>6</ShippedQuantity><Tare><PalletID>PAL1</PalletID><Pack/><Pack/></Tare>" +
                 "<Tare><PalletID>PAL2</PalletID><Pack/></Tare></Item>", "1:WIDGET:2:PAL1|2:WIDGET:2:PAL1|3:WIDGET:2:PAL2" },
         };
@@ -125,6 +127,17 @@ namespace DynamicsGP.Tests
             Assert.Equal("Error: Lot or serial quantities do not match the shipped quantity for item: LOTITEM", Status(response));
             Assert.Equal("0", One("SELECT count(*) FROM TC_SHIPMENT WHERE SOPNUMBE = 'ORD-LOT'"));
             Assert.Equal("", Shipped("ORD-LOT") + Documents("ORD-LOT"));
+        }
+
+        [Fact]
+        public void QuantitiesWithAPointAreReadAsDecimalsUnderACommaCulture()
+        {
+            XmlDocument response = GPDatabase.UnderACommaCulture(() => Ship("SOPI", "ORD-DEC",
+                "<Pack><Item><ItemNumber>LOTITEM</ItemNumber><ShippedQuantity>2.5</ShippedQuantity>" + Lot("L1", "1.5") + Lot("L2", "1") + "</Item></Pack>"));
+
+            Assert.Equal("Info: Transaction Successful", Status(response));
+            Assert.Equal("2.50000", One("SELECT QUANTITY FROM TC_PCKLN WHERE SOPNUMBE = 'ORD-DEC'"));
+            Assert.Contains("<QUANTITY>5</QUANTITY><QTYFULFI>2.5</QTYFULFI><QTYCANCE>0.00000</QTYCANCE><TOTALQTY>5.00000</TOTALQTY>", Documents("ORD-DEC"));
         }
 
         [Fact]

@@ -38,6 +38,25 @@ namespace DynamicsGP.Tests
                 rows.Select(row => (row.Number, row.Amount, row.Name, row.Day)));
         }
 
+        public class Count
+        {
+            public int? Value { get; set; }
+        }
+
+        [Fact]
+        public void ModelHandlerMapsDatabaseNullsNullableTypesAndASetWithoutTables()
+        {
+            DataTable table = _procedure.ExecuteDataTable("", 1, 1m);
+            var rows = new DynamicsGPHelper.ModelHandler<Row>();
+            Assert.Null(rows.FillModel(table).Single().Name);
+            Assert.Null(rows.FillModel(table.Rows[0]).Name);
+            Assert.Null(rows.FillModel(new DataSet()));
+
+            var counts = new DynamicsGPHelper.ModelHandler<Count>();
+            DataSet ds = counts.FillDataSet(new List<Count> { new Count { Value = 3 }, new Count() });
+            Assert.Equal(new int?[] { 3, null }, counts.FillModel(ds).Select(count => count.Value));
+        }
+
         [Fact]
         public void WrongNumberOfValuesGivesTheHelpersOwnError()
         {
