@@ -148,7 +148,8 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                     LogTrace("2..." + s.ToString());
                     // An index below 5 means the description marker was missing or sat at the very
                     // start, so the message is instead cut from the exception's own text, between
-                    // its type name and the first stack frame. A missing "Node" is handled the same way.
+                    // its type name and the first stack frame. A missing "Node" is handled the same
+                    // way.
                     if (indx0 < 5 || indx1 < indx0)
                     {
                         mssgStart = "Microsoft.Dynamics.GP.eConnect.eConnectException: ";
@@ -172,8 +173,9 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                         // Keeps only the text after the last '=', skipping the '=' and the one
                         // character after it. With a message like "Error = Vendor not found" this
                         // yields "Vendor not found"; a message without '=' is kept whole.
-                        int iEquals = eConnectException.InnerException.Message.LastIndexOf('=');
-                        _sStatusMessage = iEquals < 0 ? eConnectException.InnerException.Message : eConnectException.InnerException.Message.Substring(Math.Min(iEquals + 2, eConnectException.InnerException.Message.Length));
+                        string sInnerMessage = eConnectException.InnerException.Message;
+                        int iEquals = sInnerMessage.LastIndexOf('=');
+                        _sStatusMessage = iEquals < 0 ? sInnerMessage : sInnerMessage.Substring(Math.Min(iEquals + 2, sInnerMessage.Length));
 
                     }
                     else
