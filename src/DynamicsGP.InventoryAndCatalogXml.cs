@@ -18,7 +18,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
         /// ITEMNMBR. Only columns whose names match a public property of the runtime type of
         /// itemInfo, siteInfo or listPriceInfo are written, and each value is trimmed.
         /// </summary>
-        private XElement WriteImportXmlCatalog(DataTable DR, CatalogItem itemInfo, CatalogSiteDetail siteInfo, CatalogListPrice listPriceInfo)
+        private XElement WriteImportXmlCatalog(DataTable dtCatalog, CatalogItem itemInfo, CatalogSiteDetail siteInfo, CatalogListPrice listPriceInfo)
         {
             string ThisSubName = "WriteImportXmlCatalog()";
             LogMethodStarted(_sCLASS_NAME, ThisSubName);
@@ -44,7 +44,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             // This query is deferred and runs when the XElement below is built. Distinct on
             // DataRow compares references, so it drops only a row that appears twice and never
             // rows with equal values. Null or empty cells become "".
-            var result = from n in DR.AsEnumerable()
+            var result = from n in dtCatalog.AsEnumerable()
                          group new { dtC = n } by n["ITEMNMBR"].ToString() into g
                          select new
                          {
@@ -130,7 +130,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
         /// Builds one element with an item element per inventory row (an item at a site). Only
         /// columns whose names match a public property of itemInfo are written, each trimmed.
         /// </summary>
-        private XElement WriteImportXmlInventoryReport(DataTable DR, InventoryItem itemInfo)
+        private XElement WriteImportXmlInventoryReport(DataTable dtInventory, InventoryItem itemInfo)
         {
             string ThisSubName = "WriteImportXmlInventoryReport()";
             LogMethodStarted(_sCLASS_NAME, ThisSubName);
@@ -141,10 +141,10 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
             XElement xml = new XElement(Items,
                 new XElement(IV_ITEMS_ACCOUNT_ID, IV_ITEMS_ACCOUNT_ID_ALL),
-                from row in DR.AsEnumerable()
+                from row in dtInventory.AsEnumerable()
                 select new XElement(XML_ITEM,
                         new XAttribute(Name, row[IV_ITEM_NUMBER].ToString().Trim()),
-                        from col in DR.Columns.Cast<DataColumn>()
+                        from col in dtInventory.Columns.Cast<DataColumn>()
                         where iInfo.Contains(col.ColumnName)
                         select new XElement(col.ColumnName, row[col].ToString().Trim())));
 
@@ -157,7 +157,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
         /// and the quantities of siteInfo added up over all its sites. Columns are whitelisted by
         /// the property names of itemInfo and siteInfo; the site code itself is left out.
         /// </summary>
-        private XElement WriteImportXmlSumInventoryReport(DataTable DR, InventoryItem itemInfo, InventorySiteDetail siteInfo)
+        private XElement WriteImportXmlSumInventoryReport(DataTable dtInventory, InventoryItem itemInfo, InventorySiteDetail siteInfo)
         {
             string ThisSubName = "WriteImportXmlSumInventoryReport()";
             LogMethodStarted(_sCLASS_NAME, ThisSubName);
@@ -169,11 +169,11 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
             XElement xml = new XElement(Items,
                 new XElement(IV_ITEMS_ACCOUNT_ID, IV_ITEMS_ACCOUNT_ID_ALL),
-                from row in DR.AsEnumerable()
+                from row in dtInventory.AsEnumerable()
                 group row by row[IV_ITEM_NUMBER].ToString().Trim() into g
                 select new XElement(XML_ITEM,
                         new XAttribute(Name, g.Key),
-                        from col in DR.Columns.Cast<DataColumn>()
+                        from col in dtInventory.Columns.Cast<DataColumn>()
                         where iInfo.Contains(col.ColumnName)
                         select new XElement(col.ColumnName, sInfo.Contains(col.ColumnName)
                             ? g.Sum(r => Convert.ToDecimal(r[col])).ToString()

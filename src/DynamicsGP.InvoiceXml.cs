@@ -59,9 +59,9 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
         /// listing each member invoice's key and id. Single-invoice groups are skipped. With an
         /// empty list, not even the ConsolidatedTransactions wrapper is written.
         /// </summary>
-        private void WriteCosolidatedTxnsXml(XmlWriter xmlWriter, List<InvoiceHeader> lstConsoHeader, bool isInvoice2)
+        private void WriteConsolidatedTxnsXml(XmlWriter xmlWriter, List<InvoiceHeader> lstConsoHeader, bool isInvoice2)
         {
-            string sMETHOD_NAME = "WriteCosolidatedTxnsXml()";
+            string sMETHOD_NAME = "WriteConsolidatedTxnsXml()";
             LogMethodStarted(_sCLASS_NAME, sMETHOD_NAME);
 
             // The suffix comes from which id list has entries. "-INV" wins when both do, and the
@@ -410,7 +410,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 {
                     this.ConsolidatedLots(lstConsoHeader, ref xLots);
                 }
-                this.ConsolidatedLinesandLots(lstConsoHeader, ref xLines, ref xLots);
+                this.ConsolidatedLinesAndLots(lstConsoHeader, ref xLines, ref xLots);
             }
             
             LogMethodEnded(_sCLASS_NAME, sMETHOD_NAME);            
@@ -453,11 +453,11 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                     {
                         XElement element = pair.Value[i];
                         element.Element(INV_SOP_LINE_FLAG).Value = pair.Key;
-                        string strTestLite = element.Element("ITEMNMBR").Value;
+                        string strTestItem = element.Element("ITEMNMBR").Value;
                         string strLotNumber = element.Element("LOTNUMBR").Value;
                         // Example: item A100 with lot L7 gives the key "A100|L7". Quantities 5 and
                         // 3 become 8 on the first lot.
-                        string strTestLotnumbr = strTestLite + "|" + strLotNumber;
+                        string strTestLotnumbr = strTestItem + "|" + strLotNumber;
                         if (dicTestLot.ContainsKey(strTestLotnumbr))
                         {
                             // decimal.Parse uses the current culture and throws on a missing or
@@ -501,7 +501,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
         /// own lots, matched by line sequence. With it on, lines for the same item are summed into
         /// one and get all lots for that item.
         /// </summary>
-        private void ConsolidatedLinesandLots(List<InvoiceHeader> lstConsoHeader, ref XElement xLines, ref XElement xLots)
+        private void ConsolidatedLinesAndLots(List<InvoiceHeader> lstConsoHeader, ref XElement xLines, ref XElement xLots)
         {
             string sMETHOD_NAME = "ConsolidatedLines()";
             LogMethodStarted(_sCLASS_NAME, sMETHOD_NAME);
@@ -623,10 +623,10 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
             string sSOPNUM = line.Element(INV_SOP_LINE_FLAG).Value;
             string sItemCode = line.Element("ITEMNMBR").Value;
-            string sItemNum = line.Element(LNITMSEQ).Value;
+            string sLineNum = line.Element(LNITMSEQ).Value;
             List<XElement> lots = xLots.Elements().Where(lot => (lot.Element(INV_SOP_LINE_FLAG).Value == sSOPNUM &&
                                                                     lot.Element("ITEMNMBR").Value == sItemCode &&
-                                                                    lot.Element(LNITMSEQ).Value == sItemNum)).ToList();
+                                                                    lot.Element(LNITMSEQ).Value == sLineNum)).ToList();
             if (lots.Count > 0)
             {
                 foreach (XElement xLot in lots)

@@ -53,19 +53,19 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                         sSOPNUMBE = txnHeader.SOPNUMBE.Trim();
                         sLOCNCODE = txnHeader.LOCNCODE.Trim();
                         sCSTPONBR = txnHeader.CSTPONBR.Trim();
-                        FillPopertyToXElement(ref xInvoiceHeader, txnHeader, INV_SOP_HEADER, sSOPNUMBE, 0);
+                        FillPropertyToXElement(ref xInvoiceHeader, txnHeader, INV_SOP_HEADER, sSOPNUMBE, 0);
                         // Each tracking number becomes its own numbered element, starting at
                         // Tracking1.
                         lstTrackingNumber = GetTrackingNumber(txnid, 3);
                         if(lstTrackingNumber != null && lstTrackingNumber.Count > 0)
                         {
-                            int hdrnum = 1;
+                            int iTrackingNum = 1;
                             foreach(var trk in lstTrackingNumber)
                             {
-                                var xTrk = new XElement("Tracking" + hdrnum.ToString());
+                                var xTrk = new XElement("Tracking" + iTrackingNum.ToString());
                                 xTrk.Value = trk.Tracking_Number.Trim();
                                 xInvoiceHeader.Add(xTrk);
-                                hdrnum++;
+                                iTrackingNum++;
                             }
                         }
                         // A line sequence of 0 requests the header-level taxes; the line loop
@@ -79,10 +79,10 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                             foreach (TaxInfo txnHeaderTax in lstTaxInfos)
                             {
                                 XElement xHeaderTax = new XElement(INV_SOP_HEADER_TAX);
-                                FillPopertyToXElement(ref xHeaderTax, txnHeaderTax, INV_SOP_HEADER_TAX, sSOPNUMBE, 0);
+                                FillPropertyToXElement(ref xHeaderTax, txnHeaderTax, INV_SOP_HEADER_TAX, sSOPNUMBE, 0);
                                 xTxnHeaderTaxs.Add(xHeaderTax);
                             }
-                            CombineTxnandTax(ref xInvoiceHeader, xTxnHeaderTaxs);
+                            CombineTxnAndTax(ref xInvoiceHeader, xTxnHeaderTaxs);
                         }
                         xHeaders.Add(xInvoiceHeader);
                     }
@@ -93,7 +93,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                         foreach (TxnLine txnline in lstTxnLines)
                         {
                             XElement xTransactionLine = new XElement("Line");
-                            FillPopertyToXElement(ref xTransactionLine, txnline, "Line", sSOPNUMBE, 0);
+                            FillPropertyToXElement(ref xTransactionLine, txnline, "Line", sSOPNUMBE, 0);
                             // The header's location code and customer PO are copied onto every
                             // line. They stay empty when the transaction has no header row.
                             XElement xtmp = new XElement("LOCNCODE");
@@ -112,10 +112,10 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                                 foreach (TaxInfo txnLineTax in lstTaxInfos)
                                 {
                                     XElement xLineTax = new XElement(INV_SOP_LINE_TAX);
-                                    FillPopertyToXElement(ref xLineTax, txnLineTax, INV_SOP_LINE_TAX, sSOPNUMBE, txnline.LNITMSEQ);
+                                    FillPropertyToXElement(ref xLineTax, txnLineTax, INV_SOP_LINE_TAX, sSOPNUMBE, txnline.LNITMSEQ);
                                     xTxnLineTaxs.Add(xLineTax);
                                 }
-                                CombineTxnandTax(ref xTransactionLine, xTxnLineTaxs);
+                                CombineTxnAndTax(ref xTransactionLine, xTxnLineTaxs);
                             }
 
                             lstLOT = GetLots(sSOPNUMBE, txnline.ITEMNMBR.Trim(), txnline.LNITMSEQ.ToString());
@@ -127,7 +127,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                                     // The lot takes the unit of measure from the line it was read
                                     // for. If the line has no UOFM element, the lot's UOFM is
                                     // empty.
-                                    FillPopertyToXElement(ref xLot, lot, "LOT", sSOPNUMBE, txnline.LNITMSEQ, txnline.ITEMNMBR.Trim());
+                                    FillPropertyToXElement(ref xLot, lot, "LOT", sSOPNUMBE, txnline.LNITMSEQ, txnline.ITEMNMBR.Trim());
                                     XElement xtmpLot = new XElement(UOFM);
                                     // The lot is kept apart in xLots here and is attached to its
                                     // line later, only for non-consolidated headers.
@@ -151,12 +151,12 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                     lstInvoiceHeader = GetImportSettings(xHeaders, isInvoice2);
 
                     List<InvoiceHeader> lstConsoHeaders = lstInvoiceHeader.Where(e => !string.IsNullOrEmpty(e.ConsolidateBasedOn)).ToList();
-                    List<InvoiceHeader> lstNomalHeaders = lstInvoiceHeader.Where(e => string.IsNullOrEmpty(e.ConsolidateBasedOn)).ToList();
+                    List<InvoiceHeader> lstNormalHeaders = lstInvoiceHeader.Where(e => string.IsNullOrEmpty(e.ConsolidateBasedOn)).ToList();
 
-                    if (lstNomalHeaders.Count > 0 && xLots.HasElements)
+                    if (lstNormalHeaders.Count > 0 && xLots.HasElements)
                     {
                         #region CombineLineAndLots
-                        CombineLineAndLots(lstNomalHeaders, ref xLines, xLots);
+                        CombineLineAndLots(lstNormalHeaders, ref xLines, xLots);
                         #endregion
                     }
                     if (lstConsoHeaders.Count != 0)
@@ -186,17 +186,17 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             }
         }
 
-        private void CombineLineAndLots(List<InvoiceHeader> lstNomalHeaders, ref XElement xLines, XElement xLots)
+        private void CombineLineAndLots(List<InvoiceHeader> lstNormalHeaders, ref XElement xLines, XElement xLots)
         {
             var methodName = $"CombineLineAndLots()";
             LogMethodStarted(_sCLASS_NAME, methodName);
                 
-            foreach (InvoiceHeader header in lstNomalHeaders)
+            foreach (InvoiceHeader header in lstNormalHeaders)
             {
                 string sSOPNUM = header.InitialSOPNUM;
                 
                  // Lines are matched to headers through the SOPNUMBE child that
-                 // FillPopertyToXElement appends to every "Line" element.
+                 // FillPropertyToXElement appends to every "Line" element.
                  var xLineList = xLines.Elements().Where(x => x.Element("SOPNUMBE").Value == sSOPNUM).ToList();
             
                 foreach (XElement xLine in xLineList)
@@ -222,9 +222,9 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             LogMethodEnded(_sCLASS_NAME, methodName);
         }
 
-        private void CombineTxnandTax(ref XElement xTxn, XElement xTxnTaxs)
+        private void CombineTxnAndTax(ref XElement xTxn, XElement xTxnTaxs)
         {
-            var methodName = $"CombineTxnandTax()";
+            var methodName = $"CombineTxnAndTax()";
             LogMethodStarted(_sCLASS_NAME, methodName);
 
             XElement xTaxRow = new XElement(INV_SOP_TAX);
@@ -236,13 +236,13 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 // Element names cannot start with a digit, so a tax detail id that begins with one
                 // is prefixed with "Tax_". Any other non-word character becomes "_"; for example,
                 // "5 GST" becomes "Tax_5_GST". An empty id makes Substring throw.
-                if (!int.TryParse(xTxnTax.Element(INV_SOP_TAX_DEL_ID).Value.Trim().Substring(0, 1), out i))
+                if (!int.TryParse(xTxnTax.Element(INV_SOP_TAX_DTL_ID).Value.Trim().Substring(0, 1), out i))
                 {
-                    xtemp = new XElement(rgx.Replace(xTxnTax.Element(INV_SOP_TAX_DEL_ID).Value.Trim(), "_"));
+                    xtemp = new XElement(rgx.Replace(xTxnTax.Element(INV_SOP_TAX_DTL_ID).Value.Trim(), "_"));
                 }
                 else
                 {
-                    var str = "Tax_" + xTxnTax.Element(INV_SOP_TAX_DEL_ID).Value;
+                    var str = "Tax_" + xTxnTax.Element(INV_SOP_TAX_DTL_ID).Value;
                     xtemp = new XElement(rgx.Replace(str.Trim(), "_"));
                 }
                 // Every child of the tax element, including its SOPNUMBE, is copied under the
@@ -353,7 +353,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 bool bPartnerLevelSetting = _oConfigSettings.GetBoolValue(INV_SOP_USE_PARTNER_LEVEL_SETTING, false);
                 // With the default of empty, a header is treated as normal (not consolidated) in
                 // QueryTxn.
-                string sConsolidateBasedOn = _oConfigSettings.GetValue(INV_SOP_COSOLIDATED_BASED_ON, string.Empty, bPartnerLevelSetting);
+                string sConsolidateBasedOn = _oConfigSettings.GetValue(INV_SOP_CONSOLIDATED_BASED_ON, string.Empty, bPartnerLevelSetting);
                 bool bNotConsolidateLikeLineItems = _oConfigSettings.GetBoolValue(INV_SOP_NOT_CONSO_LIKE_LINE, false, bPartnerLevelSetting);
                 foreach (InvoiceHeader hdr in lstInvoiceHeader.Where(hdr => hdr.CustomerNo == cust).ToList())
                 {
@@ -365,10 +365,10 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             return lstInvoiceHeader;
         }
 
-        private void FillPopertyToXElement<T>(ref XElement xTransaction, T Txn, string elementName, string SOPNUMBE, int LNITMSEQ, string ITEMNMBR = null) where T : new()
+        private void FillPropertyToXElement<T>(ref XElement xTransaction, T Txn, string elementName, string SOPNUMBE, int LNITMSEQ, string ITEMNMBR = null) where T : new()
         {
-            XElement xTemp2 = new XElement("SOPNUMBE");
-            xTemp2.Value = SOPNUMBE;
+            XElement xSopNumber = new XElement("SOPNUMBE");
+            xSopNumber.Value = SOPNUMBE;
             XElement xTxnAddress = new XElement(INV_SOP_SITE_ADDRESS);// To be used later for each line
             // Every public property becomes a child element named after it; a null property
             // value gives an empty element.
@@ -393,11 +393,11 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             // throws.
             if(elementName == "Line")
             {
-                xTransaction.Add(xTemp2);
+                xTransaction.Add(xSopNumber);
 
-                XElement xTemp3 = new XElement(INV_SOP_LINE_FLAG);
-                xTemp3.Value = SOPNUMBE;
-                xTransaction.Add(xTemp3);
+                XElement xFlag = new XElement(INV_SOP_LINE_FLAG);
+                xFlag.Value = SOPNUMBE;
+                xTransaction.Add(xFlag);
             }
             else if (elementName == INV_SOP_HEADER)
             {
@@ -405,14 +405,14 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             }
             else if (elementName == "LOT")
             {
-                xTransaction.Add(xTemp2);
+                xTransaction.Add(xSopNumber);
                 XElement xFlag = new XElement(INV_SOP_LINE_FLAG);
                 xFlag.Value = SOPNUMBE;
                 xTransaction.Add(xFlag);
 
-                XElement xtemp4 = new XElement("ITEMNMBR");
-                xtemp4.Value = ITEMNMBR.ToString();
-                xTransaction.Add(xtemp4);
+                XElement xItemNumber = new XElement("ITEMNMBR");
+                xItemNumber.Value = ITEMNMBR.ToString();
+                xTransaction.Add(xItemNumber);
             }
         }
 

@@ -560,7 +560,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             if (properties.Length == 0)
                 return;
 
-            int lineAndPropertiesDifferenceOn = -1;
+            int lineNodeNameIndex = -1;
             foreach (PropertyInfo propertyInfo in properties)
             {
                 string propertyName = propertyInfo.Name;
@@ -571,11 +571,11 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                     // the spelling found in LineNodeNames, not the property name; for example,
                     // property "Itemnmbr" with list entry "ITEMNMBR" writes <ITEMNMBR>. Properties
                     // absent from the list are skipped.
-                    lineAndPropertiesDifferenceOn = LineNodeNames.FindIndex(x => x.ToUpper().Equals(propertyName.ToUpper()));
+                    lineNodeNameIndex = LineNodeNames.FindIndex(x => x.ToUpper().Equals(propertyName.ToUpper()));
 
                     // When LineNodeNames is given, it acts as a filter. Only properties named in
                     // it are written, and they are written in property order, not list order.
-                    if (lineAndPropertiesDifferenceOn < 0)
+                    if (lineNodeNameIndex < 0)
                         continue;
                 }
 
@@ -589,9 +589,9 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                     // A null value becomes an empty string, so with bWriteNodeIfNull an empty
                     // element is still emitted. Otherwise the check-empty writer is used.
                     if (bWriteNodeIfNull)
-                        WriteXmlElement(xmlWriter, (LineNodeNames == null ? propertyName : LineNodeNames[lineAndPropertiesDifferenceOn]), (obj ?? string.Empty).ToString().Trim());
+                        WriteXmlElement(xmlWriter, (LineNodeNames == null ? propertyName : LineNodeNames[lineNodeNameIndex]), (obj ?? string.Empty).ToString().Trim());
                     else
-                        WriteXmlElementCheckEmpty(xmlWriter, (LineNodeNames == null ? propertyName : LineNodeNames[lineAndPropertiesDifferenceOn]), (obj ?? string.Empty).ToString().Trim());
+                        WriteXmlElementCheckEmpty(xmlWriter, (LineNodeNames == null ? propertyName : LineNodeNames[lineNodeNameIndex]), (obj ?? string.Empty).ToString().Trim());
                 }
             }
         }
@@ -650,7 +650,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 		/// </summary>
 		private static string Po = string.Empty;
 		private static string PoDate = string.Empty;
-		private static string VenDorId = string.Empty;
+		private static string VendorId = string.Empty;
 		private static decimal totalCost = 0;
 		private static string BACHNUMB = "TEST";
 		private static string POPRCTNM = "111";

@@ -81,7 +81,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                         {
                             if (_bErrorIfLineNumberMismatch)
                             {
-                                throw new Exception(string.Format(MESSAGE_LINENUMBER__MISMATCH_ERROR, item.LNITMSEQ, item.ItemNumber, order.OrderNumber));
+                                throw new Exception(string.Format(MESSAGE_LINENUMBER_MISMATCH_ERROR, item.LNITMSEQ, item.ItemNumber, order.OrderNumber));
                             }
                             drLine = dsSOValidationInfo.Tables[0].AsEnumerable().First(dr => dr[ITEMNMBR].ToString().Trim() == item.ItemNumber.Trim());
                         }
@@ -300,7 +300,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             LogMethodEnded(_sCLASS_NAME, sMETHOD_NAME);
         }
 
-        private string GetPakingType(string sPackagingType)
+        private string GetPackagingType(string sPackagingType)
         {
             return NormaliseCode(sPackagingType);
         }

@@ -128,7 +128,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 CarrierPro = GetElementValue(xmlShipment, CARRIER_PRO),
                 ShipVia = GetElementValue(xmlShipment, SHIP_VIA),
                 ScheduledDelivery = GetElementValue(xmlShipment, SCHEDULED_DELIVERY),
-                PackagingType = GetPakingType(GetElementValue(xmlShipment, PACKAGING_TYPE)),
+                PackagingType = GetPackagingType(GetElementValue(xmlShipment, PACKAGING_TYPE)),
                 GrossWeight = GetElementValue(xmlShipment, GROSS_WEIGHT),
                 GrossWeightUOM = GetElementValue(xmlShipment, GROSS_WEIGHT_UOM),
                 NumberofCartonsShipped = GetElementValue(xmlShipment, NUMBER_OF_CARTONS_SHIPPED),
@@ -192,9 +192,9 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             return int.Parse(_GPStoredProcedure.ExecuteDataTable(new object[] { sOrderNumber, iType }).Rows[0][0].ToString());
         }
 
-        private DataTable GetUnitPricefromSO(string sOrderNumber, string sItem, string sLnItmSeq = null)
+        private DataTable GetUnitPriceFromSO(string sOrderNumber, string sItem, string sLnItmSeq = null)
         {
-            var sMethodName = "GetUnitPricefromSO()";
+            var sMethodName = "GetUnitPriceFromSO()";
             LogMethodStarted(_sCLASS_NAME, sMethodName);
 
             // The format has two placeholders, so the line sequence is not logged.
@@ -230,7 +230,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             return bIsConsolidate;
         }
 
-        private string ModifyOrderQty(ItemInfo item, Dictionary<string, ItemInfo> ItemsDictinct, Dictionary<string, ItemInfo> ItemsDictinctWithSeq, string sOvershipTrigger)
+        private string ModifyOrderQty(ItemInfo item, Dictionary<string, ItemInfo> ItemsDistinct, Dictionary<string, ItemInfo> ItemsDistinctWithSeq, string sOvershipTrigger)
         {
             var sOrderedQty = item.OrderedQuantity;
             // Only the value "1" turns on overship; any other value keeps the item's own ordered
@@ -244,13 +244,13 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 // OrderedQuantity throws.
                 if (item.LNITMSEQ.Trim() == String.Empty)
                 {
-                    ItemsDictinct.TryGetValue(item.ItemNumber.Trim(), out data);
+                    ItemsDistinct.TryGetValue(item.ItemNumber.Trim(), out data);
                     sOrderedQty = data.OrderedQuantity;
 
                 }
                 else
                 {
-                    ItemsDictinctWithSeq.TryGetValue(item.ItemNumber.Trim() + ":" + item.LNITMSEQ, out data);
+                    ItemsDistinctWithSeq.TryGetValue(item.ItemNumber.Trim() + ":" + item.LNITMSEQ, out data);
                     sOrderedQty = data.OrderedQuantity;
                 }
 
@@ -259,7 +259,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             return sOrderedQty;
         }
 
-        private void ExportPickAndPack(string ShipType, XmlElement xmlOrder, string OrderNumber, string ShipmentID, Dictionary<string, ItemInfo> Items, Dictionary<string, ItemInfo> ItemsDictinct, Dictionary<string, ItemInfo> ItemsDictinctWithSeq, string sOvershipTrigger)
+        private void ExportPickAndPack(string ShipType, XmlElement xmlOrder, string OrderNumber, string ShipmentID, Dictionary<string, ItemInfo> Items, Dictionary<string, ItemInfo> ItemsDistinct, Dictionary<string, ItemInfo> ItemsDistinctWithSeq, string sOvershipTrigger)
         {
             var sMethodName = "ExportPickAndPack()";
             LogMethodStarted(_sCLASS_NAME, sMethodName);
@@ -287,7 +287,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 {
                     ItemInfo orderedItems;
                     Items.TryGetValue(itemKv.Key, out orderedItems);
-                    orderedItems.OrderedQuantity = ModifyOrderQty(orderedItems, ItemsDictinct, ItemsDictinctWithSeq, sOvershipTrigger);
+                    orderedItems.OrderedQuantity = ModifyOrderQty(orderedItems, ItemsDistinct, ItemsDistinctWithSeq, sOvershipTrigger);
                     // Passes iPack after it has been incremented, so the package number here is
                     // 1-based.
                     InsertPackDetail(ShipType, OrderNumber, ShipmentID, iLNITMSEQ, orderedItems.ItemNumber, orderedItems.QtyLine, orderedItems.OrderedQuantity, Package.UCC128, Package.TrackingNumber, iPack);
@@ -298,7 +298,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             }
         }
 
-        private void ExportStandard(string ShipType, XmlElement xmlOrder, string OrderNumber, string ShipmentID, Dictionary<string, ItemInfo> Items, Dictionary<string, ItemInfo> ItemsDictinct, Dictionary<string, ItemInfo> ItemsDictinctWithSeq, string sOvershipTrigger)
+        private void ExportStandard(string ShipType, XmlElement xmlOrder, string OrderNumber, string ShipmentID, Dictionary<string, ItemInfo> Items, Dictionary<string, ItemInfo> ItemsDistinct, Dictionary<string, ItemInfo> ItemsDistinctWithSeq, string sOvershipTrigger)
         {
             var sMethodName = "ExportStandard()";
             LogMethodStarted(_sCLASS_NAME, sMethodName);
@@ -338,7 +338,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                         dSplit = Convert.ToInt16(dTotalShippedQty);
                     }
                     dTotalShippedQty -= dSplit;
-                    orderedItems.OrderedQuantity = ModifyOrderQty(orderedItems, ItemsDictinct, ItemsDictinctWithSeq, sOvershipTrigger);
+                    orderedItems.OrderedQuantity = ModifyOrderQty(orderedItems, ItemsDistinct, ItemsDistinctWithSeq, sOvershipTrigger);
                     InsertPackDetail(ShipType, OrderNumber, ShipmentID, iLNITMSEQ, orderedItems.ItemNumber, dSplit.ToString(CultureInfo.InvariantCulture), orderedItems.OrderedQuantity, Package.UCC128, Package.TrackingNumber, iPackNo);
                     iLNITMSEQ += 16384;
                     iPack++;
@@ -351,7 +351,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             // item loop
         }
 
-        private void ExportNoPack(string ShipType, XmlElement xmlOrder, string OrderNumber, string ShipmentID, Dictionary<string, ItemInfo> Items, Dictionary<string, ItemInfo> ItemsDictinct, Dictionary<string, ItemInfo> ItemsDictinctWithSeq, string sOvershipTrigger)
+        private void ExportNoPack(string ShipType, XmlElement xmlOrder, string OrderNumber, string ShipmentID, Dictionary<string, ItemInfo> Items, Dictionary<string, ItemInfo> ItemsDistinct, Dictionary<string, ItemInfo> ItemsDistinctWithSeq, string sOvershipTrigger)
         {
             var sMethodName = "ExportNoPack()";
             LogMethodStarted(_sCLASS_NAME, sMethodName);
@@ -361,7 +361,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             {
                 ItemInfo orderedItems;
                 Items.TryGetValue(OrderItem.Key, out orderedItems);
-                orderedItems.OrderedQuantity = ModifyOrderQty(orderedItems, ItemsDictinct, ItemsDictinctWithSeq, sOvershipTrigger);
+                orderedItems.OrderedQuantity = ModifyOrderQty(orderedItems, ItemsDistinct, ItemsDistinctWithSeq, sOvershipTrigger);
                 var OrderQuantityToInvoice = orderedItems.OrderedQuantity;
                 // When an item is overshipped and not ignored, the quantity to invoice is sent as
                 // "0".
@@ -374,7 +374,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             }
         }
 
-        private void ExportPalletPickAndPack(string ShipType, XmlElement xmlOrder, string OrderNumber, string ShipmentID, Dictionary<string, ItemInfo> Items, Dictionary<string, ItemInfo> ItemsDictinct, Dictionary<string, ItemInfo> ItemsDictinctWithSeq, string sOvershipTrigger)
+        private void ExportPalletPickAndPack(string ShipType, XmlElement xmlOrder, string OrderNumber, string ShipmentID, Dictionary<string, ItemInfo> Items, Dictionary<string, ItemInfo> ItemsDistinct, Dictionary<string, ItemInfo> ItemsDistinctWithSeq, string sOvershipTrigger)
         {
             var sMethodName = "ExportPalletPickAndPack()";
             LogMethodStarted(_sCLASS_NAME, sMethodName);
@@ -454,7 +454,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                         ItemInfo orderedItems;
                         Items.TryGetValue(itemKv.Key, out orderedItems);
                         var skey = Package.UCC128;
-                        orderedItems.OrderedQuantity = ModifyOrderQty(orderedItems, ItemsDictinct, ItemsDictinctWithSeq, sOvershipTrigger);
+                        orderedItems.OrderedQuantity = ModifyOrderQty(orderedItems, ItemsDistinct, ItemsDistinctWithSeq, sOvershipTrigger);
                         InsertPackDetail(ShipType, OrderNumber, ShipmentID, iLNITMSEQ, orderedItems.ItemNumber, orderedItems.QtyLine, orderedItems.OrderedQuantity, skey, Package.TrackingNumber, iPackNoForUCC128, sPalletID);
                         iLNITMSEQ += 16384;
                     }
@@ -469,7 +469,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             // Tare loop
         }
 
-        private void ExportPalletStandard(string ShipType, XmlElement xmlOrder, string OrderNumber, string ShipmentID, Dictionary<string, ItemInfo> Items, Dictionary<string, ItemInfo> ItemsDictinct, Dictionary<string, ItemInfo> ItemsDictinctWithSeq, string sOvershipTrigger)
+        private void ExportPalletStandard(string ShipType, XmlElement xmlOrder, string OrderNumber, string ShipmentID, Dictionary<string, ItemInfo> Items, Dictionary<string, ItemInfo> ItemsDistinct, Dictionary<string, ItemInfo> ItemsDistinctWithSeq, string sOvershipTrigger)
         {
             var sMethodName = "ExportPalletStandard()";
             LogMethodStarted(_sCLASS_NAME, sMethodName);
@@ -535,7 +535,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                             dSplit = Convert.ToInt16(dTotalShippedQty);
                         }
                         dTotalShippedQty = (dTotalShippedQty - dSplit);
-                        orderedItems.OrderedQuantity = ModifyOrderQty(orderedItems, ItemsDictinct, ItemsDictinctWithSeq, sOvershipTrigger);
+                        orderedItems.OrderedQuantity = ModifyOrderQty(orderedItems, ItemsDistinct, ItemsDistinctWithSeq, sOvershipTrigger);
                         InsertPackDetail(ShipType, OrderNumber, ShipmentID, iLNITMSEQ, orderedItems.ItemNumber, dSplit.ToString(CultureInfo.InvariantCulture), orderedItems.OrderedQuantity, Package.UCC128, Package.TrackingNumber, iPackNo, sPalletID);
                         iLNITMSEQ += 16384;
                         iPack++;

@@ -109,19 +109,19 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 // index 2 gives "I:16384index:2".
                 itemKey = string.Format("I:{0}index:{1}", itemKey, line);
                 AddItemDictionary(dicItems, itemKey, itemObj);
-                foreach (XmlNode item2 in xeItem.GetElementsByTagName(XML_TARE))
+                foreach (XmlNode tare in xeItem.GetElementsByTagName(XML_TARE))
                 {                    
-                    XmlElement xeTaItem = (XmlElement)item2;
-                    string palletId = GetElementValue(xeTaItem, XML_PALLET);
+                    XmlElement xeTare = (XmlElement)tare;
+                    string palletId = GetElementValue(xeTare, XML_PALLET);
                     // A trimmed pallet ID of up to 25 characters is accepted. A null or empty ID
                     // is not checked.
                     if (!string.IsNullOrEmpty(palletId) && palletId.Trim().Length > 25)
                     {
                         throw new Exception("Pallet ID length should be less than 25!", new Exception("Pallet ID length should be less than 25!"));
                     }
-                    foreach (XmlNode item3 in xeTaItem.GetElementsByTagName(XML_PACK))
+                    foreach (XmlNode pack in xeTare.GetElementsByTagName(XML_PACK))
                     {
-                        XmlElement xePack = (XmlElement)item3;
+                        XmlElement xePack = (XmlElement)pack;
                         sTrackingNumber = GetElementValue(xePack, XML_TRACKING_NUMBER);
                         if (!string.IsNullOrEmpty(sTrackingNumber))
                         {
@@ -147,7 +147,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             // Caches the sequence number per item number for this order. The stored procedure then
             // runs only once per item, and an item that appears in several packs reuses one
             // sequence.
-            Dictionary<string, string> itempSeqDictionary = new Dictionary<string, string>();
+            Dictionary<string, string> itemSeqDictionary = new Dictionary<string, string>();
             // Holds the last sequence number handed out. AppendLineNode reads it and advances it,
             // and the value must stay an integer string because it is passed on with
             // Convert.ToInt32.
@@ -174,7 +174,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                     // and lot keys below include the sequence.
                     if (xePack.GetElementsByTagName("Line").Count == 0)
                     {
-                        pack.InnerXml = AppendLineNode(pack.OuterXml, sOrderNumber, ref currentLine, itempSeqDictionary);
+                        pack.InnerXml = AppendLineNode(pack.OuterXml, sOrderNumber, ref currentLine, itemSeqDictionary);
                         xePack = (XmlElement)pack;
                     }
 
@@ -236,7 +236,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
         {
             string sMethodName = "ValidateInfoForPickAndPackType()";
             LogMethodStarted(_sCLASS_NAME, sMethodName);
-            Dictionary<string, string> itempSeqDictionary = new Dictionary<string, string>();
+            Dictionary<string, string> itemSeqDictionary = new Dictionary<string, string>();
             string currentLine = "0";
             XmlNodeList xmllstPack = xmlOrder.GetElementsByTagName(XML_PACK);
             string sTrackingNumber;
@@ -246,7 +246,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 XmlElement xePack = (XmlElement)pack;
                 if (xePack.GetElementsByTagName("Line").Count == 0)
                 {
-                    pack.InnerXml = AppendLineNode(pack.OuterXml, sOrderNumber, ref currentLine, itempSeqDictionary);
+                    pack.InnerXml = AppendLineNode(pack.OuterXml, sOrderNumber, ref currentLine, itemSeqDictionary);
                     xePack = (XmlElement)pack;
                 }
 
@@ -513,11 +513,11 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
                 // Every lot entry under the item gets the same sequence, so ProcessLot builds keys
                 // that match this line.
-                foreach (XmlNode childnode in childNode.SelectNodes(string.Format("{0}", XML_ECONNECT_taSopLotAuto)))
+                foreach (XmlNode lotNode in childNode.SelectNodes(string.Format("{0}", XML_ECONNECT_taSopLotAuto)))
                 {
                     XmlElement xElement = newPackXML.CreateElement("LNITMSEQ");
                     xElement.InnerText = sItemSeqNum;
-                    childnode.InsertBefore(xElement, childnode.FirstChild);
+                    lotNode.InsertBefore(xElement, lotNode.FirstChild);
                 }
             }
             return newPackXML.FirstChild.InnerXml;
@@ -527,9 +527,9 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
         /// Writes one transaction element per purchase order. Connect runs first so the stored
         /// procedure calls below go to the configured company.
         /// </summary>
-        private void POGenarate(XmlNode xmlRequest, XmlWriter xmlWriter)
+        private void POGenerate(XmlNode xmlRequest, XmlWriter xmlWriter)
         {
-            string MethodName = "POGenarate()";
+            string MethodName = "POGenerate()";
             LogMethodStarted(_sCLASS_NAME, MethodName);
 
             Connect(xmlRequest);

@@ -65,7 +65,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             xmlWriterLot.WriteStartElement(XML_ECONNECT_SOP_TRANSACTION_TYPE);
             // The flag is only ever set to true here, never reset. Once enabled, it stays on in
             // the shared eConnect configuration.
-            if (_bResuseBaseTransaction)
+            if (_bReuseBaseTransaction)
             {
                 Configuration.ReuseBaseTransaction = true;
             }
@@ -382,7 +382,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             xmlWriterLot.WriteStartElement(XML_ECONNECT);
             xmlWriterLot.WriteStartAttribute(XML_ECONNECT_ATTRIBUTE, XML_ECONNECT_ATTRIBUTE_VALUE);
             xmlWriterLot.WriteStartElement(XML_ECONNECT_SOP_TRANSACTION_TYPE);
-            if(_bResuseBaseTransaction)
+            if(_bReuseBaseTransaction)
             {
                 Configuration.ReuseBaseTransaction = true;
             }
@@ -564,7 +564,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                         
                         // Only Rows[0] is read. An empty result throws IndexOutOfRangeException,
                         // so each item and sequence must match an existing order line.
-                        DataTable dtItemsDetailBySO = GetUnitPricefromSO(order.OrderNumber, sItemDetail.ItemNumber,sItemDetail.LNITMSEQ);
+                        DataTable dtItemsDetailBySO = GetUnitPriceFromSO(order.OrderNumber, sItemDetail.ItemNumber,sItemDetail.LNITMSEQ);
                         WriteXmlElement(xmlWriterLot, UNITPRCE, dtItemsDetailBySO.Rows[0]["ORUNTPRC"].ToString());
                         WriteXmlElement(xmlWriterLot, XTNDPRCE, dtItemsDetailBySO.Rows[0]["OXTNDPRC"].ToString());
                         WriteXmlElement(xmlWriterLot, UOFM, dtItemsDetailBySO.Rows[0][UOFM].ToString());

@@ -76,7 +76,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                         case DOCUMENTTYPE_PURCHASEORDER:
                             xmlWriter.WriteStartElement(TRANSACTIONS_NODE);
                             _PurchaseOrderTxnIds.AddRange(GetTransactionKeys());
-                            POGenarate(xmlRequest, xmlWriter);
+                            POGenerate(xmlRequest, xmlWriter);
                             xmlWriter.WriteEndElement();
                             break;
                         case DOCUMENTTYPE_INVENTORY_REPORT:
@@ -166,13 +166,13 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             _sItems = _oConfigSettings.GetValue(FRAMEWORK_PARAM_ITEMS, IV_ITEMS_ALL, false);
             _bSumAcrossSite = _oConfigSettings.GetBoolValue(FRAMEWORK_PARAM_SUM_ACROSS_SITE, false, false);
             _sItemTypes = _oConfigSettings.GetValue(FRAMEWORK_PARAM_ITEM_TYPES, IV_ITEMS_TYPE_ALL, false);
-            _sItemInfoRangeFrom = _oConfigSettings.GetValue(FRAMEWORK_PARAM_ITEM_INFO_RNAGE_FROM, string.Empty, false);
-            _sItemInfoRangeTo = _oConfigSettings.GetValue(FRAMEWORK_PARAM_ITEM_INFO_RNAGE_TO, string.Empty, false);
+            _sItemInfoRangeFrom = _oConfigSettings.GetValue(FRAMEWORK_PARAM_ITEM_INFO_RANGE_FROM, string.Empty, false);
+            _sItemInfoRangeTo = _oConfigSettings.GetValue(FRAMEWORK_PARAM_ITEM_INFO_RANGE_TO, string.Empty, false);
             _sRanges = _oConfigSettings.GetValue(FRAMEWORK_PARAM_RANGES, IV_ITEMS_RANGES_ALL, false);
             _sIncludeInactiveItems = _oConfigSettings.GetValue(FRAMEWORK_PARAM_INCLUDE_INACTIVEITEMS, "0", false);
             _sLocationCode = _oConfigSettings.GetValue(FRAMEWORK_PARAM_SITE, IV_ITEMS_ALL, false);
             _sClassID = _oConfigSettings.GetValue(FRAMEWORK_PARAM_CLASS_ID, IV_ITEMS_ALL, false);
-            _bResuseBaseTransaction = _oConfigSettings.GetBoolValue(FRAMEWORK_PARAM_REUSE_TRANSACTIONS, false, false);
+            _bReuseBaseTransaction = _oConfigSettings.GetBoolValue(FRAMEWORK_PARAM_REUSE_TRANSACTIONS, false, false);
             _bAllowDuplicateTrackingNoForShipment = _oConfigSettings.GetBoolValue(FRAMEWORK_PARAM_ALLOW_DUPLICATE_TRACKING_NO_FOR_SHIPMENT, false, false);
             _bErrorIfLineNumberMismatch = _oConfigSettings.GetBoolValue(FRAMEWORK_PARAM_ERROR_IF_LINENUMBER_MISMATCH, false, false);
         }
@@ -218,7 +218,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             ConsolidateTxn(lstConsoHeader, ref xHeaders, ref xLines, ref xLots);
             RestructLines(ref xLines);
             WriteInvoiceXml(xHeaders, xLines, xLots, xmlWriter, isInvoice2);
-            WriteCosolidatedTxnsXml(xmlWriter, lstConsoHeader, isInvoice2);
+            WriteConsolidatedTxnsXml(xmlWriter, lstConsoHeader, isInvoice2);
 
             LogMethodEnded(_sCLASS_NAME, sMETHOD_NAME);
         }

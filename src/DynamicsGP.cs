@@ -118,19 +118,19 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 		private const string FRAMEWORK_PARAM_DOCUMENT_CRITERIA = "DOCUMENTNUMBER.CRITERIA";
 
 		private const string FRAMEWORK_PARAM_ENABLE_CUSTOMER_CREATION = "ENABLECUSTOMERCREATIONONEXPORT";
-		private const string FRAMEWORK_PARAM_CUSTOMER_CRITRIA = "CUSTOMERVERIFICATIONONEXPORT";
+		private const string FRAMEWORK_PARAM_CUSTOMER_CRITERIA = "CUSTOMERVERIFICATIONONEXPORT";
 		private const string FRAMEWORK_PARAM_SHIPTYPE = "SHIPTYPE";
 
 		private const string FRAMEWORK_PARAM_SITE_RANGE_FROM = "SITE.RANGEFROM";
 		private const string FRAMEWORK_PARAM_SITE_RANGE_TO = "SITE.RANGETO";
 		private const string FRAMEWORK_PARAM_ITEM_TYPES = "ITEMTYPES";
 		private const string FRAMEWORK_PARAM_SUM_ACROSS_SITE = "SUMACROSSSITE";
-		private const string FRAMEWORK_PARAM_ITEM_INFO_RNAGE_FROM = "ITEMINFORANGE.RANGEFROM";
-		private const string FRAMEWORK_PARAM_ITEM_INFO_RNAGE_TO = "ITEMINFORANGE.RANGETO";
+		private const string FRAMEWORK_PARAM_ITEM_INFO_RANGE_FROM = "ITEMINFORANGE.RANGEFROM";
+		private const string FRAMEWORK_PARAM_ITEM_INFO_RANGE_TO = "ITEMINFORANGE.RANGETO";
 		private const string FRAMEWORK_PARAM_RANGES = "RANGES";
 		private const string FRAMEWORK_PARAM_VENDOR = "VENDOR";
 		private const string FRAMEWORK_PARAM_SORT_BY = "SORTBY";
-		private const string FRAMEWORK_PARAM_INCLUDE_DISCOTINUTED_ITEMS = "INCLUDEDISCONTINUEDITEMS";
+		private const string FRAMEWORK_PARAM_INCLUDE_DISCONTINUED_ITEMS = "INCLUDEDISCONTINUEDITEMS";
 		private const string FRAMEWORK_PARAM_INCLUDE_INACTIVEITEMS = "INCLUDEINACTIVEITEMS";
 		private const string FRAMEWORK_PARAM_ITEMS = "ITEMS";
 		private const string FRAMEWORK_PARAM_SITE = "SITE";
@@ -294,7 +294,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
 		// Item Verificaiton Constants
 		private const string ITEM_VERIFICATION_BAD_DATA_WARNING = "WARNING IF BAD ITEM DATA";
-		private const string ITEM_VERIFICTAION_BAD_DATA_ERROR = "ERROR IF BAD ITEM DATA";
+		private const string ITEM_VERIFICATION_BAD_DATA_ERROR = "ERROR IF BAD ITEM DATA";
 		/// <summary>
 		/// {0} takes the order number.
 		/// </summary>
@@ -317,7 +317,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 		/// <summary>
 		/// {0} takes the name of the empty setting.
 		/// </summary>
-		private const string MSG_GP_INTEGRATION_SETTING_ENPTY = "GP integration setting {0} is empty.";
+		private const string MSG_GP_INTEGRATION_SETTING_EMPTY = "GP integration setting {0} is empty.";
 
 		/// <summary>
 		/// {0} takes a label for the call and {1} takes the XML request text. Both placeholders
@@ -487,13 +487,13 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 		/// </summary>
 		private const string IV_ITEMS_ALL = "All";
 		private const string IV_ITEMS_BY_SITE = "By Site";
-		private const string IV_ITEMS_QTY_AVALIABLE = "QtyAvailable";
+		private const string IV_ITEMS_QTY_AVAILABLE = "QtyAvailable";
 		private const string IV_ITEMS_TYPE_ALL = "All Item Types";
 		/// <summary>
 		/// Table-qualified column names like "Inventory.ITEMTYPE" and "Qty.LOCNCODE" depend on
 		/// those table aliases in the query they are used with.
 		/// </summary>
-		private const string IV_ITEMS_INVENORY_TYPE = "Inventory.ITEMTYPE";
+		private const string IV_ITEMS_INVENTORY_TYPE = "Inventory.ITEMTYPE";
 		private const string IN_ITEMS_INVENTORY_QTY_SITE = "Qty.LOCNCODE";
 		private const string IV_ITEMS_ACCOUNT_ID = "AccountID";
 		private const string IV_ITEMS_ACCOUNT_ID_ALL = "ALL";
@@ -532,10 +532,10 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 		private const string INV_SOP_LOT = "LOT";
 		private const string INV_SOP_SITE = "Site_";
 		private const string INV_SOP_USE_PARTNER_LEVEL_SETTING = "UsePartnerLevelSettings";
-		private const string INV_SOP_COSOLIDATED_BASED_ON = "ConsolidateBasedOn";
+		private const string INV_SOP_CONSOLIDATED_BASED_ON = "ConsolidateBasedOn";
 		private const string INV_SOP_NOT_CONSO_LIKE_LINE = "NotConsolidateLikeLineItems";
 		private const string INV_SOP_TEXT2_TEXT4 = "Text Field 2 and Text Field 4";
-		private const string INV_SOP_TAX_DEL_ID = "TAXDTLID";
+		private const string INV_SOP_TAX_DTL_ID = "TAXDTLID";
 		private const string INV_SOP_TAX = "Tax";
 		private const string INV_SOP_LINE_TAX = "LineTax";
 		private const string INV_SOP_HEADER_TAX = "HeaderTax";
@@ -734,11 +734,11 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 		private string _sDuplicatePOSetting = null;
 		private string _sAutoSelection = null;
 		private string _sItemVerification = null;
-		private string _sNotUseeConect = null;
+		private string _sNotUseeConnect = null;
 		/// <summary>
 		/// Boolean settings default to false when they are not loaded from settings.
 		/// </summary>
-		private bool _bResuseBaseTransaction = false;
+		private bool _bReuseBaseTransaction = false;
 		private bool _bEnableCustomerCreation = false;
 		private string _sCustomerCriteria = null;
 		private bool _bUseUniqueFrameworkKeys = false;
@@ -763,7 +763,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 		private String _sTransactionType = null;
 		private String _sTransactionKey = null;
 		private String _sTransactionID = null;
-		private String _sSOPNUmber = null;
+		private String _sSOPNumber = null;
 		/// <summary>
 		/// Defaults to 0 until a SOP type is assigned.
 		/// </summary>
@@ -771,7 +771,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 		private String _docid = null;
 
 		// Variables for Business Rules
-		private List<string> _PricceVerificationMsgs = null; // Check Unit Price against GP Unit Price
+		private List<string> _PriceVerificationMsgs = null; // Check Unit Price against GP Unit Price
 		private String _CustomerCreationMsgs = null; // Customer Creation Error Msg
 		private String _sMatchInvoiceErrorMsg = null;
 		private String _sCustName = null;
@@ -828,7 +828,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 		/// <summary>
 		/// {0} takes the customer PO number.
 		/// </summary>
-		private const string MESSAGE_DUMPLICATE_PO = "Error on Duplicate Customer PO number ({0}).";
+		private const string MESSAGE_DUPLICATE_PO = "Error on Duplicate Customer PO number ({0}).";
 		private const string MESSAGE_ERROR_BSP_NODE_BLANK = "Framework Setting or Field '{0}' is blank or lost in BSP.";
 		/// <summary>
 		/// {0} takes the DOCUMENTTYPE setting.
@@ -850,7 +850,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 		/// Three placeholders: {0} is the line number, {1} is the item and {2} is the sales order
 		/// number.
 		/// </summary>
-		private const string MESSAGE_LINENUMBER__MISMATCH_ERROR = "Error: LineNUmber {0} for {1} can't be found in Sales Order {2}";
+		private const string MESSAGE_LINENUMBER_MISMATCH_ERROR = "Error: LineNUmber {0} for {1} can't be found in Sales Order {2}";
 
 		#endregion Constants
 		#endregion Variable Declarations

@@ -126,10 +126,10 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 if (eConnectException.InnerException == null)
                 {
                     string mssgStart = "Error Description = ";
-                    string mssgStart2 = "Node";
+                    string mssgEnd = "Node";
                     string eString = eConnectException.ToString();
                     int indx0 = eString.IndexOf(mssgStart);
-                    int indx1 = eString.IndexOf(mssgStart2);
+                    int indx1 = eString.IndexOf(mssgEnd);
                     LogTrace("1;" + indx0.ToString() + indx1.ToString());
                     // The message is taken from just after "Error Description = " up to two
                     // characters before the first "Node", dropping the separator between them. If
@@ -140,9 +140,9 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                     // after the first "Node".
                     if (s == "Pre Custom Business Logic returned an error value")
                     {
-                        s = eString.Substring(indx1 + mssgStart2.Length);
+                        s = eString.Substring(indx1 + mssgEnd.Length);
                         indx0 = s.IndexOf(mssgStart);
-                        indx1 = s.IndexOf(mssgStart2);
+                        indx1 = s.IndexOf(mssgEnd);
                         s = indx0 < 0 || indx1 < indx0 ? "" : s.Substring(indx0 + mssgStart.Length, indx1 - indx0 - mssgStart.Length - 2);
                     }
                     LogTrace("2..." + s.ToString());
@@ -153,10 +153,10 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                     if (indx0 < 5 || indx1 < indx0)
                     {
                         mssgStart = "Microsoft.Dynamics.GP.eConnect.eConnectException: ";
-                        mssgStart2 = " at Microsoft.Dynamics.GP.eConnect";
+                        mssgEnd = " at Microsoft.Dynamics.GP.eConnect";
                         eString = eConnectException.ToString();
                         indx0 = eString.IndexOf(mssgStart);
-                        indx1 = eString.IndexOf(mssgStart2);
+                        indx1 = eString.IndexOf(mssgEnd);
                         LogTrace("3");
                         s = eString.Substring(indx0 + mssgStart.Length, indx1 - indx0 - mssgStart.Length - 2);
 
@@ -188,16 +188,16 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
         }
 
-        private string GetConnectString(string _sDatabaseServer, string _sCompanyCode, string _sDatabaseUser = "", string _sDatabasePassword = "")
+        private string GetConnectString(string sDatabaseServer, string sCompanyCode, string sDatabaseUser = "", string sDatabasePassword = "")
         {
 
             string sConnect = string.Empty;
             // Integrated Windows authentication is used only when both user and password are
             // empty; if either one is given, SQL login credentials are placed in the string.
-            if (_sDatabaseUser == "" && _sDatabasePassword == "")
+            if (sDatabaseUser == "" && sDatabasePassword == "")
             {
-                sConnect = "Data Source=" + _sDatabaseServer + ";" +
-                            "Initial Catalog=" + _sCompanyCode + ";" +
+                sConnect = "Data Source=" + sDatabaseServer + ";" +
+                            "Initial Catalog=" + sCompanyCode + ";" +
                             "integrated security=SSPI;" + "persist security info=False;" +
                             "packet size=4096;";
             }
@@ -205,10 +205,10 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             {
                 // Only this SQL-login form enables MultipleActiveResultSets; the integrated form
                 // sets a packet size instead.
-                sConnect = "Data Source=" + _sDatabaseServer + ";" +
-                            "Initial Catalog=" + _sCompanyCode + ";" +
-                            "User ID=" + _sDatabaseUser + ";" +
-                            "Password=" + _sDatabasePassword + ";;" +
+                sConnect = "Data Source=" + sDatabaseServer + ";" +
+                            "Initial Catalog=" + sCompanyCode + ";" +
+                            "User ID=" + sDatabaseUser + ";" +
+                            "Password=" + sDatabasePassword + ";;" +
                             "MultipleActiveResultSets=True;";
             }
             return sConnect;

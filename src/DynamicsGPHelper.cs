@@ -331,7 +331,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             /// Returns the field count that GetValues reported for the last row read. It returns 0
             /// when the procedure returns no rows. The row values themselves are discarded.
             /// </summary>
-            public int ExcuteProcAndGetValues(params object[] paraValues)
+            public int ExecuteProcAndGetValues(params object[] paraValues)
             {
                 int s = 0;
                 using (SqlConnection conn = new SqlConnection(connectionString))
@@ -422,10 +422,10 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 {
                     if (ds.Tables[i].Rows.Count > 0)
                     {
-                        int RowsIndex = ds.Tables[i].Columns.IndexOf("DatasetTableName");
-                        if (RowsIndex != -1)
+                        int columnIndex = ds.Tables[i].Columns.IndexOf("DatasetTableName");
+                        if (columnIndex != -1)
                         {
-                            ds.Tables[i].TableName = ds.Tables[i].Rows[0].ItemArray[RowsIndex].ToString();
+                            ds.Tables[i].TableName = ds.Tables[i].Rows[0].ItemArray[columnIndex].ToString();
                             ds.Tables[i].Columns.Remove("DatasetTableName");
                         }
                     }
