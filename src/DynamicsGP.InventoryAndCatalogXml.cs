@@ -54,10 +54,10 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                              dDetail = g.Select(a => a.dtC).Distinct().Where(c => (c[IV_RCRDTYPE].ToString() == RecordType)).Select(c =>
                                        new KeyValuePair<string, Dictionary<string, string>>(Catalog, c.Table.Columns.Cast<DataColumn>().ToDictionary(col => col.ColumnName, col => string.IsNullOrEmpty(c[col.ColumnName].ToString()) ? "" : c[col.ColumnName].ToString()))).FirstOrDefault(),
                              iSiteNum = g.Select(a => a.dtC).Distinct().Where(c => (c[IV_RCRDTYPE].ToString() != RecordType)).Select(c => new { iNew = true }).FirstOrDefault(),
-                             dSiteAndPrice = g.Select(a => a.dtC).Distinct().Where(c => (c[IV_RCRDTYPE].ToString() != RecordType)).Distinct().Select(c =>
+                             dSiteAndPrice = g.Select(a => a.dtC).Distinct().Where(c => (c[IV_RCRDTYPE].ToString() != RecordType)).Select(c =>
                                          new KeyValuePair<string, Dictionary<string, string>>(Site, c.Table.Columns.Cast<DataColumn>().ToDictionary(col => col.ColumnName, col => string.IsNullOrEmpty(c[col.ColumnName].ToString()) ? "" : c[col.ColumnName].ToString()))).Concat(
 
-                                         g.Select(a => a.dtC).Distinct().Where(c => (c[IV_RCRDTYPE].ToString() == RecordType)).Distinct().Select(c =>
+                                         g.Select(a => a.dtC).Distinct().Where(c => (c[IV_RCRDTYPE].ToString() == RecordType)).Select(c =>
                                          new KeyValuePair<string, Dictionary<string, string>>(Price, c.Table.Columns.Cast<DataColumn>().ToDictionary(col => col.ColumnName, col => string.IsNullOrEmpty(c[col.ColumnName].ToString()) ? "" : c[col.ColumnName].ToString()))))
                          };
 

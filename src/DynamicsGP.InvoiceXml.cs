@@ -70,7 +70,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             string sInvoiceTypeSuffix = string.Empty;
             if (_InvoiceTxnIds.Any())
             {
-                sInvoiceTypeSuffix = "-INV";
+                sInvoiceTypeSuffix = SUFFIX_INV;
             }
             else if (_PostedInvoiceTxnIds.Any())
             {
@@ -126,7 +126,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 string sInvoiceTypeSuffix = string.Empty;
                 if (_InvoiceTxnIds.Any())
                 {
-                    sInvoiceTypeSuffix = "-INV";
+                    sInvoiceTypeSuffix = SUFFIX_INV;
                 }
                 else if (_PostedInvoiceTxnIds.Any())
                 {
@@ -174,40 +174,40 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                             case DOCAMNT:                                
                                 continue;                                
                             case "REQSHIPDATE":
-                                xmlWriter.WriteElementString("ReqShipDate", e.Value.ToString());
+                                xmlWriter.WriteElementString("ReqShipDate", e.Value);
                                 break;
                             case "SHIPTONAME":
-                                xmlWriter.WriteElementString(SHIP_TO_NAME, e.Value.ToString());
+                                xmlWriter.WriteElementString(SHIP_TO_NAME, e.Value);
                                 break;
                             case "CCODE":
-                                xmlWriter.WriteElementString("CCode", e.Value.ToString());
+                                xmlWriter.WriteElementString("CCode", e.Value);
                                 break;
                             case "ORIGNUMB":
-                                xmlWriter.WriteElementString(ORDER_NUMBER, e.Value.ToString());
+                                xmlWriter.WriteElementString(ORDER_NUMBER, e.Value);
                                 break;
                             case "HTAXAMNT":
-                                xmlWriter.WriteElementString("TAXAMNT", e.Value.ToString());
+                                xmlWriter.WriteElementString("TAXAMNT", e.Value);
                                 break;
                             case "DMSTORENUMBER":
-                                xmlWriter.WriteElementString("StoreNumber", e.Value.ToString());
+                                xmlWriter.WriteElementString("StoreNumber", e.Value);
                                 break;
                             case "DMDCCODE":
-                                xmlWriter.WriteElementString(DC_CODE, e.Value.ToString());
+                                xmlWriter.WriteElementString(DC_CODE, e.Value);
                                 break;
                             case "DMMARKFORCODE":
-                                xmlWriter.WriteElementString(MARK_FOR_CODE, e.Value.ToString());
+                                xmlWriter.WriteElementString(MARK_FOR_CODE, e.Value);
                                 break;
                             case "DMDEPARTMENTNUMBER":
-                                xmlWriter.WriteElementString("DepartmentNumber", e.Value.ToString());
+                                xmlWriter.WriteElementString("DepartmentNumber", e.Value);
                                 break;
                             case "DMCUSTOMFIELD1":
-                                xmlWriter.WriteElementString(CUSTOM_FIELD1, e.Value.ToString());
+                                xmlWriter.WriteElementString(CUSTOM_FIELD1, e.Value);
                                 break;
                             case "DMCUSTOMFIELD2":
-                                xmlWriter.WriteElementString(CUSTOM_FIELD2, e.Value.ToString());
+                                xmlWriter.WriteElementString(CUSTOM_FIELD2, e.Value);
                                 break;
                             default:
-                                xmlWriter.WriteElementString(e.Name.ToString(), e.Value.ToString());
+                                xmlWriter.WriteElementString(e.Name.ToString(), e.Value);
                                 break;
                         }
                     }
@@ -223,10 +223,9 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 // Lines are picked by their flag, not by SOPNUMBE. Consolidation rewrites the flag
                 // to the consolidated number, so lines from merged invoices land under the one
                 // header that survives. ToList fixes the set before writing.
-                foreach (XElement xLine in xLines.Elements().Where(LNE => LNE.Element(INV_SOP_LINE_FLAG).Value.ToString().Equals(sSOPNUM)).ToList())
+                foreach (XElement xLine in xLines.Elements().Where(LNE => LNE.Element(INV_SOP_LINE_FLAG).Value.Equals(sSOPNUM)).ToList())
                 {
                     xmlWriter.WriteStartElement("LINE");
-                    string sItemCode = xLine.Element(ITEMNMBR).Value;
                     // SOPTYPE comes from the header and is written first on every line.
                     xmlWriter.WriteElementString("SOPTYPE", sSOPTYPE);
 
@@ -241,99 +240,99 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                                 case "FLAG":                                    
                                     continue;                                    
                                 case "BEXTDCOST":
-                                    xmlWriter.WriteElementString("EXTDCOST", e.Value.ToString());
+                                    xmlWriter.WriteElementString("EXTDCOST", e.Value);
                                     break;
                                 case "BOREXTCST":
-                                    xmlWriter.WriteElementString("OREXTCST", e.Value.ToString());
+                                    xmlWriter.WriteElementString("OREXTCST", e.Value);
                                     break;
                                 case "BTRDISAMT":
-                                    xmlWriter.WriteElementString("TRDISAMT", e.Value.ToString());
+                                    xmlWriter.WriteElementString("TRDISAMT", e.Value);
                                     break;
                                 case "BORTDISAM":
-                                    xmlWriter.WriteElementString(ORD_ORTDISAM, e.Value.ToString());
+                                    xmlWriter.WriteElementString(ORD_ORTDISAM, e.Value);
                                     break;
                                 case "BREQSHIPDATE":
-                                    xmlWriter.WriteElementString("ReqShipDate", e.Value.ToString());
+                                    xmlWriter.WriteElementString("ReqShipDate", e.Value);
                                     break;
                                 case "BACTLSHIP":
-                                    xmlWriter.WriteElementString(ACTLSHIP, e.Value.ToString());
+                                    xmlWriter.WriteElementString(ACTLSHIP, e.Value);
                                     break;
                                 case "BSHIPMTHD":
-                                    xmlWriter.WriteElementString("SHIPMTHD", e.Value.ToString());
+                                    xmlWriter.WriteElementString("SHIPMTHD", e.Value);
                                     break;
                                 case "BCOMMNTID":
-                                    xmlWriter.WriteElementString("COMMNTID", e.Value.ToString());
+                                    xmlWriter.WriteElementString("COMMNTID", e.Value);
                                     break;
                                 case "BPRSTADCD":
-                                    xmlWriter.WriteElementString("PRSTADCD", e.Value.ToString());
+                                    xmlWriter.WriteElementString("PRSTADCD", e.Value);
                                     break;
                                 case "BSHIPTONAME":
-                                    xmlWriter.WriteElementString(SHIP_TO_NAME, e.Value.ToString());
+                                    xmlWriter.WriteElementString(SHIP_TO_NAME, e.Value);
                                     break;
                                 case "BCNTCPRSN":
-                                    xmlWriter.WriteElementString("CNTCPRSN", e.Value.ToString());
+                                    xmlWriter.WriteElementString("CNTCPRSN", e.Value);
                                     break;
                                 case "BADDRESS1":
-                                    xmlWriter.WriteElementString("ADDRESS1", e.Value.ToString());
+                                    xmlWriter.WriteElementString("ADDRESS1", e.Value);
                                     break;
                                 case "BADDRESS2":
-                                    xmlWriter.WriteElementString("ADDRESS2", e.Value.ToString());
+                                    xmlWriter.WriteElementString("ADDRESS2", e.Value);
                                     break;
                                 case "BADDRESS3":
-                                    xmlWriter.WriteElementString("ADDRESS3", e.Value.ToString());
+                                    xmlWriter.WriteElementString("ADDRESS3", e.Value);
                                     break;
                                 case "BCITY":
-                                    xmlWriter.WriteElementString("CITY", e.Value.ToString());
+                                    xmlWriter.WriteElementString("CITY", e.Value);
                                     break;
                                 case "BSTATE":
-                                    xmlWriter.WriteElementString("STATE", e.Value.ToString());
+                                    xmlWriter.WriteElementString("STATE", e.Value);
                                     break;
                                 case "BZIPCODE":
-                                    xmlWriter.WriteElementString("ZIPCODE", e.Value.ToString());
+                                    xmlWriter.WriteElementString("ZIPCODE", e.Value);
                                     break;
                                 case "BCCODE":
-                                    xmlWriter.WriteElementString("CCode", e.Value.ToString());
+                                    xmlWriter.WriteElementString("CCode", e.Value);
                                     break;
                                 case "BCOUNTRY":
-                                    xmlWriter.WriteElementString("COUNTRY", e.Value.ToString());
+                                    xmlWriter.WriteElementString("COUNTRY", e.Value);
                                     break;
                                 case "BQTYTOINV":
-                                    xmlWriter.WriteElementString("QTYTOINV", e.Value.ToString());
+                                    xmlWriter.WriteElementString("QTYTOINV", e.Value);
                                     break;
                                 case "BQTYCANCE":
-                                    xmlWriter.WriteElementString("QTYCANCE", e.Value.ToString());
+                                    xmlWriter.WriteElementString("QTYCANCE", e.Value);
                                     break;
                                 case "LTAXAMNT":
-                                    xmlWriter.WriteElementString("TAXAMNT", e.Value.ToString());
+                                    xmlWriter.WriteElementString("TAXAMNT", e.Value);
                                     break;
                                 case "COMMENT1":
-                                    xmlWriter.WriteElementString("COMMENT_1", e.Value.ToString());
+                                    xmlWriter.WriteElementString("COMMENT_1", e.Value);
                                     break;
                                 case "COMMENT2":
-                                    xmlWriter.WriteElementString("COMMENT_2", e.Value.ToString());
+                                    xmlWriter.WriteElementString("COMMENT_2", e.Value);
                                     break;
                                 case "COMMENT3":
-                                    xmlWriter.WriteElementString("COMMENT_3", e.Value.ToString());
+                                    xmlWriter.WriteElementString("COMMENT_3", e.Value);
                                     break;
                                 case "COMMENT4":
-                                    xmlWriter.WriteElementString("COMMENT_4", e.Value.ToString());
+                                    xmlWriter.WriteElementString("COMMENT_4", e.Value);
                                     break;
                                 case "CSTPONBR":
                                     // Merged lines hold PO numbers joined with ", ". If every part
                                     // is blank, as with " , ", an empty element is written instead
                                     // of the separators.
-                                    if (e.Value.Split(',').Select(po => po).All(po => string.IsNullOrWhiteSpace(po)))
+                                    if (e.Value.Split(',').All(po => string.IsNullOrWhiteSpace(po)))
                                     {
                                         xmlWriter.WriteElementString("CSTPONBR", string.Empty);
                                         break;
                                     }
                                     else
                                     {
-                                        xmlWriter.WriteElementString("CSTPONBR", e.Value.ToString());
+                                        xmlWriter.WriteElementString("CSTPONBR", e.Value);
                                     }
                                     break;
                                 default:
-                                    xmlWriter.WriteElementString(e.Name.ToString(), e.Value.ToString());
+                                    xmlWriter.WriteElementString(e.Name.ToString(), e.Value);
                                     break;
                             }
                         }
@@ -383,7 +382,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 if (!e.HasElements)
                 {
                     if (!(e.Name.ToString() == INV_SOP_LINE_FLAG) && !(e.Name.ToString() == "SOPNUMBE"))
-                        xmlWriter.WriteElementString(e.Name.ToString(), e.Value.ToString());
+                        xmlWriter.WriteElementString(e.Name.ToString(), e.Value);
                 }
                 else {
                     this.ProcessChildElement(xmlWriter, e);
@@ -426,7 +425,6 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             string sMETHOD_NAME = "ConsolidatedLots()";
             LogMethodStarted(_sCLASS_NAME, sMETHOD_NAME);
             Dictionary<string, List<XElement>> ConsolidatedLots = new Dictionary<string, List<XElement>>();
-            List<string> cons = lstConsoHeader.Select(e => e.ConsolidatedSOPNUM).Distinct().ToList();
             foreach (InvoiceHeader hdr in lstConsoHeader)
             {
                 List<XElement> lots = xLots.Elements().Where(lt => hdr.InitialSOPNUM == lt.Element("SOPNUMBE").Value).ToList();
@@ -507,7 +505,6 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             LogMethodStarted(_sCLASS_NAME, sMETHOD_NAME);
 
             Dictionary<string, List<XElement>> ConsolidatedLines = new Dictionary<string, List<XElement>>();
-            List<string> cons = lstConsoHeader.Select(e => e.ConsolidatedSOPNUM).Distinct().ToList();
             foreach (InvoiceHeader hdr in lstConsoHeader)
             {
                 List<XElement> lines = xLines.Elements().Where(li => hdr.InitialSOPNUM == li.Element("SOPNUMBE").Value).ToList();
@@ -545,9 +542,8 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                     decimal dTotalQty = 0;
                     string actualSopNbre = string.Empty;
                     string cstpo = string.Empty;
-                    // OrderBy only feeds Count, which is the same as the list count. Lines are
-                    // visited in list order, with headers in input order.
-                    for (int i = 0; i < pair.Value.OrderBy(e => e.Element("SOPNUMBE").Value.ToString().Trim()).Count(); i++)
+                    // Lines are visited in list order, with headers in input order.
+                    for (int i = 0; i < pair.Value.Count; i++)
                     {
                         XElement element = pair.Value[i];
                         element.Element(INV_SOP_LINE_FLAG).Value = pair.Key;

@@ -23,7 +23,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
         /// </summary>
         private void QueryTxn(ref XElement xHeaders, ref XElement xLines, ref XElement xLots, ref List<InvoiceHeader> lstInvoiceHeader, ref List<InvoiceHeader> lstConsoHeader, List<String> txnids, bool isInvoice2)
         {
-            var methodName = $"QueryTxn()";
+            var methodName = "QueryTxn()";
             LogMethodStarted(_sCLASS_NAME, methodName);
 
             try
@@ -188,7 +188,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
         private void CombineLineAndLots(List<InvoiceHeader> lstNormalHeaders, ref XElement xLines, XElement xLots)
         {
-            var methodName = $"CombineLineAndLots()";
+            var methodName = "CombineLineAndLots()";
             LogMethodStarted(_sCLASS_NAME, methodName);
                 
             foreach (InvoiceHeader header in lstNormalHeaders)
@@ -224,7 +224,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
         private void CombineTxnAndTax(ref XElement xTxn, XElement xTxnTaxs)
         {
-            var methodName = $"CombineTxnAndTax()";
+            var methodName = "CombineTxnAndTax()";
             LogMethodStarted(_sCLASS_NAME, methodName);
 
             XElement xTaxRow = new XElement(INV_SOP_TAX);
@@ -260,7 +260,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
         private List<InvoiceHeader> ConsolidateDocHeader(List<InvoiceHeader> lstConsoHeaders)
         {
-            var methodName = $"ConsolidateDocHeader()";
+            var methodName = "ConsolidateDocHeader()";
             LogMethodStarted(_sCLASS_NAME, methodName);
             List<InvoiceHeader> lstConsoHeader = new List<InvoiceHeader>();
             #region Conso by custo
@@ -285,7 +285,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
         private void ConsolidateDocHeaderPerCustomer(List<InvoiceHeader> lstConsoByF24)
         {
-            var methodName = $"ConsolidateDocHeaderPerCustomer()";
+            var methodName = "ConsolidateDocHeaderPerCustomer()";
             LogMethodStarted(_sCLASS_NAME, methodName);
             if (lstConsoByF24.Any())
             {
@@ -324,7 +324,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
         private List<InvoiceHeader> GetImportSettings(XElement xHeaders, bool isInvoice2)
         {
-            var methodName = $"GetImportSettings()";
+            var methodName = "GetImportSettings()";
             LogMethodStarted(_sCLASS_NAME, methodName);
             List<InvoiceHeader> lstInvoiceHeader = xHeaders.Elements().Select(ele => new InvoiceHeader(ele)
             {
@@ -389,8 +389,8 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 }
             }
             // Lines and lots carry the SOP number twice: as SOPNUMBE, used for matching, and as
-            // the line flag element. ITEMNMBR must be passed for "LOT", because otherwise ToString
-            // throws.
+            // the line flag element. ITEMNMBR must be passed for "LOT", because otherwise setting the
+            // value throws.
             if(elementName == "Line")
             {
                 xTransaction.Add(xSopNumber);
@@ -411,14 +411,14 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 xTransaction.Add(xFlag);
 
                 XElement xItemNumber = new XElement("ITEMNMBR");
-                xItemNumber.Value = ITEMNMBR.ToString();
+                xItemNumber.Value = ITEMNMBR;
                 xTransaction.Add(xItemNumber);
             }
         }
 
         private void DoInventoryReport(XmlNode xmlRequest, XmlWriter xmlWriter)
         {
-            var methodName = $"DoInventoryReport()";
+            var methodName = "DoInventoryReport()";
             LogMethodStarted(_sCLASS_NAME, methodName);
 
             try
@@ -434,11 +434,10 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 #region xml for transaction data nodes           
                 xmlWriter.WriteStartElement(IV_ITEM_IMPORT);
 
-                DataTable dtInventory = new DataTable();
                 InventoryItem item = new InventoryItem();
                 InventorySiteDetail itemsite = new InventorySiteDetail();
                 
-                dtInventory = GetInventoryInfo();
+                DataTable dtInventory = GetInventoryInfo();
 
                 // When the sum-across-sites option is set, one summed report is written; otherwise
                 // the per-item report without site detail is written.
@@ -480,7 +479,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
         private void DoCatalog(XmlNode xmlRequest, XmlWriter xmlWriter)
         {
-            var methodName = $"DoCatalog()";
+            var methodName = "DoCatalog()";
             LogMethodStarted(_sCLASS_NAME, methodName);
 
             try
@@ -494,12 +493,11 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 #region xml for transaction data nodes           
                 xmlWriter.WriteStartElement(IV_CATALOG);
 
-                DataTable dtCatalog = new DataTable();
                 CatalogItem catalogItem = new CatalogItem();
                 CatalogSiteDetail catalogSite = new CatalogSiteDetail();
                 CatalogListPrice catalogListPrice = new CatalogListPrice();
 
-                dtCatalog = GetCatalogInfo();
+                DataTable dtCatalog = GetCatalogInfo();
                 WriteImportXmlCatalog(dtCatalog, catalogItem, catalogSite, catalogListPrice).WriteTo(xmlWriter);
 
                 // This closes the catalog element before the outer transaction element.

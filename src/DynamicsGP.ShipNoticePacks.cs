@@ -21,12 +21,12 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             // if either is absent or blank.
             if(orderNumbers.Count() == 0)
             {
-                throw new Exception(string.Format(MESSAGE_ORDER_NUMBER_EMPTY));
+                throw new Exception(MESSAGE_ORDER_NUMBER_EMPTY);
             }
             IEnumerable<XElement> items = doc.Descendants(ITEM_NUMBER);
             if (items.Count() == 0)
             {
-                throw new Exception(string.Format(MESSAGE_ITEM_NUMBER_EMPTY));
+                throw new Exception(MESSAGE_ITEM_NUMBER_EMPTY);
             }
             XDocument requestNode = new XDocument();
             XElement parameterNode = new XElement(XML_ORDER);
@@ -35,7 +35,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             {
                 if (string.IsNullOrEmpty(element.Value))
                 {
-                    throw new Exception(string.Format(MESSAGE_ORDER_NUMBER_EMPTY));
+                    throw new Exception(MESSAGE_ORDER_NUMBER_EMPTY);
                 }
                 else
                 {
@@ -49,7 +49,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             {
                 if (string.IsNullOrEmpty(element.Value))
                 {
-                    throw new Exception(string.Format(MESSAGE_ITEM_NUMBER_EMPTY));
+                    throw new Exception(MESSAGE_ITEM_NUMBER_EMPTY);
                 }
                 else
                 {
@@ -61,8 +61,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             var result = _GPStoredProcedure.ExecuteDataSet(requestNode.ToString());
             var notFoundOrderData = from order in result.Tables[ORDER_NUMBER].AsEnumerable()
                                     where order.Field<int>("OrderCount") == 0
-                                    select order.Field<string>(ORDER_NUMBER) into strOrderNumber
-                                    select strOrderNumber;
+                                    select order.Field<string>(ORDER_NUMBER);
             // Throws on the first order the procedure reports as not found, so only that order is
             // named.
             foreach (string o in notFoundOrderData)
@@ -80,8 +79,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             }
             var notFoundItemData = from order in result.Tables[ITEM_NUMBER].AsEnumerable()
                                     where order.Field<int>("ItemCount") == 0
-                                    select order.Field<string>(ITEM_NUMBER) into strItemNumber
-                                    select strItemNumber;
+                                    select order.Field<string>(ITEM_NUMBER);
             foreach (string o in notFoundItemData)
             {
                 throw new Exception(string.Format(MESSAGE_ITEM_NUMBER_NOT_FOUND, o));
@@ -198,7 +196,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             LogMethodStarted(_sCLASS_NAME, sMethodName);
 
             // The format has two placeholders, so the line sequence is not logged.
-            LogTrace(string.Format("Execute {0}, Parameters:{1},{2}", ("TC_Get_Unit_Price_FROM_SO"), sOrderNumber, sItem, sLnItmSeq));
+            LogTrace(string.Format("Execute {0}, Parameters:{1},{2}", "TC_Get_Unit_Price_FROM_SO", sOrderNumber, sItem, sLnItmSeq));
             _GPStoredProcedure.StoredProcedureName = "TC_Get_Unit_Price_FROM_SO";
             return _GPStoredProcedure.ExecuteDataTable(new object[] { sOrderNumber, sItem, sLnItmSeq });
         }
@@ -235,7 +233,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
             var sOrderedQty = item.OrderedQuantity;
             // Only the value "1" turns on overship; any other value keeps the item's own ordered
             // quantity.
-            if (!string.IsNullOrEmpty(sOvershipTrigger) && sOvershipTrigger == "1") // overship
+            if (!string.IsNullOrEmpty(sOvershipTrigger) && sOvershipTrigger == OVERSHIP_IGNORE) // overship
             {
 
                 ItemInfo data;
@@ -279,7 +277,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 var Package = new PackageInfo();
                 Package.UCC128 = GetElementValue(xmlPack, XML_UCC128);
                 Package.TrackingNumber = GetElementValue(xmlPack, XML_TRACKING_NUMBER);
-                var packLoopId = $@"P:{iPackNo.ToString()}";
+                var packLoopId = $"P:{iPackNo}";
                 iPackNo++;
                 // Item keys begin with the pack loop id and "I:", so "P:0I:" selects the items of
                 // the first Pack and "P:1I:" never matches the items of "P:10".
@@ -367,7 +365,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 // "0".
                 if (orderedItems.ItemOvership && !orderedItems.IgnoredItem)//1项超发其他不发
                 {
-                    OrderQuantityToInvoice = ""+0;
+                    OrderQuantityToInvoice = "0";
                 }
                 InsertShipmentDetailForSOI(ShipmentID, OrderNumber, orderedItems.ItemNumber, orderedItems.ShippedQuantity,
                     OrderQuantityToInvoice, orderedItems.ItemDescription, orderedItems.LNITMSEQ);
@@ -440,7 +438,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                     // Keys are expected as "PA:{pallet}P:{pack}..."; the pack counter runs across
                     // all pallets and is not reset per pallet, so the key must use the same
                     // running numbering.
-                    var packItemLoopId = string.Format($@"PA:{iPalletNo.ToString()}P:{iPackNo.ToString()}");
+                    var packItemLoopId = $"PA:{iPalletNo}P:{iPackNo}";
                     iPackNo++;
                     foreach (var itemKv in Items.Where(kv => kv.Key.StartsWith(packItemLoopId + "I:")).ToDictionary(kv => kv.Key, kv => kv.Value))
                     {
@@ -453,9 +451,8 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                         XmlElement xmlItem = itemDoc.DocumentElement;
                         ItemInfo orderedItems;
                         Items.TryGetValue(itemKv.Key, out orderedItems);
-                        var skey = Package.UCC128;
                         orderedItems.OrderedQuantity = ModifyOrderQty(orderedItems, ItemsDistinct, ItemsDistinctWithSeq, sOvershipTrigger);
-                        InsertPackDetail(ShipType, OrderNumber, ShipmentID, iLNITMSEQ, orderedItems.ItemNumber, orderedItems.QtyLine, orderedItems.OrderedQuantity, skey, Package.TrackingNumber, iPackNoForUCC128, sPalletID);
+                        InsertPackDetail(ShipType, OrderNumber, ShipmentID, iLNITMSEQ, orderedItems.ItemNumber, orderedItems.QtyLine, orderedItems.OrderedQuantity, Package.UCC128, Package.TrackingNumber, iPackNoForUCC128, sPalletID);
                         iLNITMSEQ += 16384;
                     }
 

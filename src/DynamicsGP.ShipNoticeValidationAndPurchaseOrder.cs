@@ -175,7 +175,6 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                     if (xePack.GetElementsByTagName("Line").Count == 0)
                     {
                         pack.InnerXml = AppendLineNode(pack.OuterXml, sOrderNumber, ref currentLine, itemSeqDictionary);
-                        xePack = (XmlElement)pack;
                     }
 
                     sTrackingNumber = GetElementValue(xePack, XML_TRACKING_NUMBER);
@@ -204,7 +203,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
                         // For example, pallet 1, pack 3, line 16384 gives "PA:1P:3I:16384". The
                         // pack counter keeps counting across pallets and is not reset per pallet.
-                        string key = string.Format("PA:{0}P:{1}I:{2}", itemObj.PalletSeqNum.ToString(), itemObj.PackSeqNum.ToString(), itemKey);
+                        string key = string.Format("PA:{0}P:{1}I:{2}", itemObj.PalletSeqNum, itemObj.PackSeqNum, itemKey);
                         AddItemDictionary(dicItems, key, itemObj);
 
                         // A tracking option of "2" routes the item's entries to the serial
@@ -247,7 +246,6 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 if (xePack.GetElementsByTagName("Line").Count == 0)
                 {
                     pack.InnerXml = AppendLineNode(pack.OuterXml, sOrderNumber, ref currentLine, itemSeqDictionary);
-                    xePack = (XmlElement)pack;
                 }
 
                 sTrackingNumber = GetElementValue(xePack, XML_TRACKING_NUMBER);
@@ -271,7 +269,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
                     string itemKey = itemObj.LNITMSEQ.Trim() == "" ? itemObj.ItemNumber.Trim() : itemObj.LNITMSEQ.Trim();
 
-                    string key = string.Format("P:{0}I:{1}", itemObj.PackSeqNum.ToString(), itemKey);
+                    string key = string.Format("P:{0}I:{1}", itemObj.PackSeqNum, itemKey);
                     AddItemDictionary(dicItems, key, itemObj);
                     if (itemObj.ItemTrackOp == "2")
                     {
@@ -477,7 +475,6 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 if (dicItemsSeq.ContainsKey(sKeyItemNumber))
                 {
                     sItemSeqNum = dicItemsSeq[sKeyItemNumber];
-                    dicItemsSeq.OrderBy(x => x.Value);
                     sCurrentLine = dicItemsSeq.Last().Value;
                 }
                 else
@@ -513,7 +510,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
                 // Every lot entry under the item gets the same sequence, so ProcessLot builds keys
                 // that match this line.
-                foreach (XmlNode lotNode in childNode.SelectNodes(string.Format("{0}", XML_ECONNECT_taSopLotAuto)))
+                foreach (XmlNode lotNode in childNode.SelectNodes(XML_ECONNECT_taSopLotAuto))
                 {
                     XmlElement xElement = newPackXML.CreateElement("LNITMSEQ");
                     xElement.InnerText = sItemSeqNum;

@@ -99,7 +99,6 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
                 foreach (KeyValuePair<string, SerialInfo> l in Serials)
                 {
-                    SerialInfo s = l.Value;
                     string keyItemNumber = l.Key.Substring(0, l.Key.IndexOf(':'));//find all items + seq number, e.g. 942 + 1, 942 + 2.
                     if (keyItemNumber == itemNumber)
                     {
@@ -179,10 +178,10 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                         LogTrace("KVP Key: " + l.Key + ", LNITMSEQ " + l.Value.LNITMSEQ + ", qty: " + o.Quantity);
                         totalLotsQty += Convert.ToDecimal(o.Quantity, CultureInfo.InvariantCulture);
                         string newItemNumberKey = lot.itemnumber + ":" + l.Value.LNITMSEQ;//find all items + seq number, e.g. 942 + 1, 942 + 2.
-                        ItemInfo sItemInfo = new ItemInfo();
+                        ItemInfo sItemInfo;
                         // When the "item:seq" key is absent, TryGetValue sets sItemInfo to the
                         // type's default. If ItemInfo is a class, that is null and the next line
-                        // throws. The ItemInfo created just above is always discarded.
+                        // throws.
                         ItemsWithSeq.TryGetValue(newItemNumberKey, out sItemInfo);
                         sItemInfo.hasLot = true; //set to true for all items + seq number, e.g. 942 + 1, 942 + 2.
                         // The write-back stores the flag even when ItemInfo is a value type, and
@@ -206,13 +205,12 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
 
                 foreach (KeyValuePair<string, SerialInfo> l in Serials)
                 {
-                    SerialInfo o = l.Value;
                     string keyItemNumber = l.Key.Substring(0, l.Key.IndexOf(':'));
                     if (keyItemNumber == lot.itemnumber)
                     {
                         totalSerialsQty++;
                         string newItemNumberKey = lot.itemnumber + ":" + l.Value.LNITMSEQ;//find all items + seq number, e.g. 942 + 1, 942 + 2.
-                        ItemInfo sItemInfo = new ItemInfo();
+                        ItemInfo sItemInfo;
                         ItemsWithSeq.TryGetValue(newItemNumberKey, out sItemInfo);
                         sItemInfo.hasSerial = true; //set to true for all items + seq number, e.g. 942 + 1, 942 + 2.
                         ItemsWithSeq[newItemNumberKey] = sItemInfo;
@@ -444,10 +442,10 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                         sItemDetail.ItemNumber,
                         sItemDetail.OrderedQuantity,
                         sItemDetail.QTYCANCE,
-                        string.IsNullOrEmpty(sItemDetail.BackOrderQty) ? string.Empty : sItemDetail.BackOrderQty.ToString(),
+                        string.IsNullOrEmpty(sItemDetail.BackOrderQty) ? string.Empty : sItemDetail.BackOrderQty,
                         sItemDetail.RemainingQty,
                         string.IsNullOrEmpty(sItemDetail.PreBackOrderQty) ? 
-                            string.Empty : sItemDetail.PreBackOrderQty.ToString()));
+                            string.Empty : sItemDetail.PreBackOrderQty));
                         string sQUANTITY = Convert.ToString(Convert.ToDouble(sItemDetail.OrderedQuantity, CultureInfo.InvariantCulture) - Convert.ToDouble(sItemDetail.QTYCANCE, CultureInfo.InvariantCulture) - Convert.ToDouble(sItemDetail.BackOrderQty, CultureInfo.InvariantCulture)- Convert.ToDouble(sItemDetail.PreBackOrderQty, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
                         // Unlike QUANTITY, the fulfilled quantity also subtracts RemainingQty. The
                         // two values differ exactly by the quantity still open on the line.
@@ -459,11 +457,11 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                         // when QtyShrtOpt is "2", and then fulfilled equals QUANTITY. With any
                         // other QtyShrtOpt, only QUANTITY and QtyShrtOpt are written. In this
                         // branch the overship path also needs sOvershipTrigger "2".
-                        if (sItemDetail.ItemOvership && sOvershipTrigger == "2")
+                        if (sItemDetail.ItemOvership && sOvershipTrigger == OVERSHIP_OVERRIDE)
                         {
                             WriteXmlElement(xmlWriterLot, QTY_SHRT_OPT, sItemDetail.QtyShrtOpt);
 
-                            if (sItemDetail.QtyShrtOpt == "2")
+                            if (sItemDetail.QtyShrtOpt == OVERRIDE_SHORTAGE)
                             {
                                 WriteXmlElement(xmlWriterLot, QTYFULFI, sQUANTITY);
                                 WriteXmlElement(xmlWriterLot, QTYCANCE, sItemDetail.QTYCANCE);
@@ -496,7 +494,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                         {
                             WriteXmlElement(xmlWriterLot, QTY_SHRT_OPT, sItemDetail.QtyShrtOpt);
 
-                            if (sItemDetail.QtyShrtOpt == "2")
+                            if (sItemDetail.QtyShrtOpt == OVERRIDE_SHORTAGE)
                             {
                                 WriteXmlElement(xmlWriterLot, QTYFULFI, sQUANTITY);
                                 WriteXmlElement(xmlWriterLot, QTYCANCE, sItemDetail.QTYCANCE);

@@ -145,7 +145,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                         indx1 = s.IndexOf(mssgEnd);
                         s = indx0 < 0 || indx1 < indx0 ? "" : s.Substring(indx0 + mssgStart.Length, indx1 - indx0 - mssgStart.Length - 2);
                     }
-                    LogTrace("2..." + s.ToString());
+                    LogTrace("2..." + s);
                     // An index below 5 means the description marker was missing or sat at the very
                     // start, so the message is instead cut from the exception's own text, between
                     // its type name and the first stack frame. A missing "Node" is handled the same

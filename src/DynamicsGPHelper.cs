@@ -64,7 +64,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                         // gives null, or the default of a value type. A column whose type differs
                         // from the property type, such as an int column for a decimal property,
                         // makes SetValue throw.
-                        model.GetType().GetProperty(pi.Name).SetValue(model, dr[pi.Name] == DBNull.Value ? null : dr[pi.Name], null);
+                        pi.SetValue(model, dr[pi.Name] == DBNull.Value ? null : dr[pi.Name], null);
                     }
 
                     modelList.Add(model);
@@ -86,7 +86,7 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 T model = new T();
                 foreach (PropertyInfo pi in typeof(T).GetProperties())
                 {
-                    model.GetType().GetProperty(pi.Name).SetValue(model, dr[pi.Name] == DBNull.Value ? null : dr[pi.Name], null);
+                    pi.SetValue(model, dr[pi.Name] == DBNull.Value ? null : dr[pi.Name], null);
                 }
 
                 return model;
