@@ -8,12 +8,10 @@ using NpgsqlTypes;
 
 namespace GPServer;
 
-enum Kind { Int, SmallInt, BigInt, Bit, Decimal, DateTime, NVarChar }
-
-sealed class Col(string name, Kind kind, string pgType = "")
+sealed class Col(string name, SqlDbType kind, string pgType = "")
 {
     public string Name = name, PgType = pgType;
-    public Kind Kind = kind;
+    public SqlDbType Kind = kind;
     public int Scale;
 }
 
@@ -108,9 +106,9 @@ sealed class Backend(NpgsqlConnection conn) : IDisposable
             string pgType = reader.GetDataTypeName(i);
             Type t = reader.GetFieldType(i);
             isString[i] = t == typeof(string);
-            Kind kind = t == typeof(int) ? Kind.Int : t == typeof(short) ? Kind.SmallInt : t == typeof(long) ? Kind.BigInt
-                : t == typeof(bool) ? Kind.Bit : t == typeof(decimal) ? Kind.Decimal
-                : t == typeof(DateTime) || t == typeof(DateOnly) ? Kind.DateTime : Kind.NVarChar;
+            SqlDbType kind = t == typeof(int) ? SqlDbType.Int : t == typeof(short) ? SqlDbType.SmallInt : t == typeof(long) ? SqlDbType.BigInt
+                : t == typeof(bool) ? SqlDbType.Bit : t == typeof(decimal) ? SqlDbType.Decimal
+                : t == typeof(DateTime) || t == typeof(DateOnly) ? SqlDbType.DateTime : SqlDbType.NVarChar;
             var col = new Col(reader.GetName(i), kind, pgType);
             Match typmod = Regex.Match(pgType, @"^numeric\(\d+,(\d+)\)$");
             if (typmod.Success) col.Scale = int.Parse(typmod.Groups[1].Value);
@@ -125,8 +123,8 @@ sealed class Backend(NpgsqlConnection conn) : IDisposable
                 Col col = rs.Cols[i];
                 row[i] = col.Kind switch
                 {
-                    Kind.DateTime => reader.GetFieldValue<DateTime>(i),
-                    Kind.NVarChar => isString[i] ? reader.GetString(i) : Convert.ToString(reader.GetValue(i), CultureInfo.InvariantCulture),
+                    SqlDbType.DateTime => reader.GetFieldValue<DateTime>(i),
+                    SqlDbType.NVarChar => isString[i] ? reader.GetString(i) : Convert.ToString(reader.GetValue(i), CultureInfo.InvariantCulture),
                     _ => reader.GetValue(i),
                 };
                 if (row[i] is decimal d) col.Scale = Math.Min(38, Math.Max(col.Scale, d.Scale));
@@ -143,11 +141,11 @@ sealed class Backend(NpgsqlConnection conn) : IDisposable
         var rs = new ResultSet();
         foreach (var (name, kind) in new[]
         {
-            ("PARAMETER_NAME", Kind.NVarChar), ("PARAMETER_TYPE", Kind.SmallInt), ("MANAGED_DATA_TYPE", Kind.SmallInt),
-            ("CHARACTER_MAXIMUM_LENGTH", Kind.Int), ("NUMERIC_PRECISION", Kind.SmallInt), ("NUMERIC_SCALE", Kind.SmallInt),
-            ("TYPE_CATALOG_NAME", Kind.NVarChar), ("TYPE_SCHEMA_NAME", Kind.NVarChar), ("TYPE_NAME", Kind.NVarChar),
-            ("XML_CATALOGNAME", Kind.NVarChar), ("XML_SCHEMANAME", Kind.NVarChar), ("XML_SCHEMACOLLECTIONNAME", Kind.NVarChar),
-            ("SS_DATETIME_PRECISION", Kind.Int),
+            ("PARAMETER_NAME", SqlDbType.NVarChar), ("PARAMETER_TYPE", SqlDbType.SmallInt), ("MANAGED_DATA_TYPE", SqlDbType.SmallInt),
+            ("CHARACTER_MAXIMUM_LENGTH", SqlDbType.Int), ("NUMERIC_PRECISION", SqlDbType.SmallInt), ("NUMERIC_SCALE", SqlDbType.SmallInt),
+            ("TYPE_CATALOG_NAME", SqlDbType.NVarChar), ("TYPE_SCHEMA_NAME", SqlDbType.NVarChar), ("TYPE_NAME", SqlDbType.NVarChar),
+            ("XML_CATALOGNAME", SqlDbType.NVarChar), ("XML_SCHEMANAME", SqlDbType.NVarChar), ("XML_SCHEMACOLLECTIONNAME", SqlDbType.NVarChar),
+            ("SS_DATETIME_PRECISION", SqlDbType.Int),
         })
         {
             rs.Cols.Add(new Col(name, kind));
@@ -168,25 +166,25 @@ sealed class Backend(NpgsqlConnection conn) : IDisposable
         int position = 0;
         while (await reader.ReadAsync())
         {
-            if (position == 0) rs.Rows.Add(ParamRow("@RETURN_VALUE", 4, 8, "int"));
+            if (position == 0) rs.Rows.Add(ParamRow("@RETURN_VALUE", 4, SqlDbType.Int, "int"));
             position++;
             if (reader.IsDBNull(1)) continue; // a function without parameters
             string name = reader.IsDBNull(0) || reader.GetString(0) == "" ? "@p" + position : "@" + reader.GetString(0);
             object[] row = reader.GetString(1) switch
             {
-                "int4" => ParamRow(name, 1, 8, "int"),
-                "numeric" => ParamRow(name, 1, 5, "decimal"),
-                _ => ParamRow(name, 1, 12, "nvarchar"),
+                "int4" => ParamRow(name, 1, SqlDbType.Int, "int"),
+                "numeric" => ParamRow(name, 1, SqlDbType.Decimal, "decimal"),
+                _ => ParamRow(name, 1, SqlDbType.NVarChar, "nvarchar"),
             };
             rs.Rows.Add(row);
         }
         return rs;
     }
 
-    // PARAMETER_TYPE: 1 input, 4 return value. MANAGED_DATA_TYPE: a SqlDbType. Size 0 means (max).
-    static object[] ParamRow(string name, short direction, short sqlDbType, string typeName) =>
+    // PARAMETER_TYPE: 1 input, 4 return value. MANAGED_DATA_TYPE: the SqlDbType as a number. Size 0 means (max).
+    static object[] ParamRow(string name, short direction, SqlDbType sqlDbType, string typeName) =>
     [
-        name, direction, sqlDbType, sqlDbType == 12 ? 0 : null, (short)(sqlDbType == 5 ? 19 : 0), (short)(sqlDbType == 5 ? 5 : 0),
+        name, direction, (short)sqlDbType, sqlDbType == SqlDbType.NVarChar ? 0 : null, (short)(sqlDbType == SqlDbType.Decimal ? 19 : 0), (short)(sqlDbType == SqlDbType.Decimal ? 5 : 0),
         null, null, typeName, null, null, null, null,
     ];
 }

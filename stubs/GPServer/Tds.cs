@@ -1,5 +1,6 @@
 // Stand-in for GP's SQL Server: a TDS (SQL Server wire protocol) front end on PostgreSQL.
 // It is not part of the plug-in. This file encodes TDS tokens and decodes RPC parameter values.
+using System.Data;
 using System.Globalization;
 using System.Numerics;
 using System.Text;
@@ -81,12 +82,12 @@ static class Tds
             w.U16(1); // flags: nullable
             switch (c.Kind)
             {
-                case Kind.Int: w.U8(0x26); w.U8(4); break;
-                case Kind.SmallInt: w.U8(0x26); w.U8(2); break;
-                case Kind.BigInt: w.U8(0x26); w.U8(8); break;
-                case Kind.Bit: w.U8(0x68); w.U8(1); break;
-                case Kind.Decimal: w.U8(0x6A); w.U8(17); w.U8(38); w.U8(c.Scale); break;
-                case Kind.DateTime: w.U8(0x6F); w.U8(8); break;
+                case SqlDbType.Int: w.U8(0x26); w.U8(4); break;
+                case SqlDbType.SmallInt: w.U8(0x26); w.U8(2); break;
+                case SqlDbType.BigInt: w.U8(0x26); w.U8(8); break;
+                case SqlDbType.Bit: w.U8(0x68); w.U8(1); break;
+                case SqlDbType.Decimal: w.U8(0x6A); w.U8(17); w.U8(38); w.U8(c.Scale); break;
+                case SqlDbType.DateTime: w.U8(0x6F); w.U8(8); break;
                 default: w.U8(0xE7); w.U16(0xFFFF); w.Bytes(Collation); break; // nvarchar(max)
             }
             w.BVar(c.Name.Length > 128 ? c.Name[..128] : c.Name);
@@ -102,17 +103,17 @@ static class Tds
     {
         if (v == null)
         {
-            if (c.Kind == Kind.NVarChar) w.U64(ulong.MaxValue);
+            if (c.Kind == SqlDbType.NVarChar) w.U64(ulong.MaxValue);
             else w.U8(0);
             return;
         }
         switch (c.Kind)
         {
-            case Kind.Int: w.U8(4); w.I32((int)v); break;
-            case Kind.SmallInt: w.U8(2); w.U16((short)v); break;
-            case Kind.BigInt: w.U8(8); w.U64((ulong)(long)v); break;
-            case Kind.Bit: w.U8(1); w.U8((bool)v ? 1 : 0); break;
-            case Kind.Decimal:
+            case SqlDbType.Int: w.U8(4); w.I32((int)v); break;
+            case SqlDbType.SmallInt: w.U8(2); w.U16((short)v); break;
+            case SqlDbType.BigInt: w.U8(8); w.U64((ulong)(long)v); break;
+            case SqlDbType.Bit: w.U8(1); w.U8((bool)v ? 1 : 0); break;
+            case SqlDbType.Decimal:
                 decimal d = (decimal)v;
                 var digits = BigInteger.Parse(Math.Abs(d).ToString("F" + c.Scale, CultureInfo.InvariantCulture).Replace(".", ""));
                 byte[] mag = new byte[16];
@@ -121,7 +122,7 @@ static class Tds
                 w.U8(d < 0 ? 0 : 1);
                 w.Bytes(mag);
                 break;
-            case Kind.DateTime:
+            case SqlDbType.DateTime:
                 var dt = (DateTime)v < MinDateTime ? MinDateTime : (DateTime)v;
                 int days = (dt.Date - Base).Days;
                 uint ticks = (uint)(dt.TimeOfDay.Ticks / 10000.0 * 0.3 + 0.5); // 1/300 s
