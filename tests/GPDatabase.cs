@@ -11,7 +11,7 @@ namespace DynamicsGP.Tests
     /// </summary>
     public class GPDatabase : IDisposable
     {
-        private static readonly string PgConnection = Environment.GetEnvironmentVariable("GPSERVER_PG") ?? "Host=127.0.0.1;Port=5432;Username=postgres;Password=gp";
+        private static readonly string PgConnectionString = Environment.GetEnvironmentVariable("GPSERVER_PG") ?? "Host=127.0.0.1;Port=5432;Username=postgres;Password=gp";
         private static readonly string GPServerPort = Environment.GetEnvironmentVariable("GPSERVER_PORT") ?? "14330";
 
         public string Name { get; }
@@ -19,7 +19,7 @@ namespace DynamicsGP.Tests
         public GPDatabase(string dataFile)
         {
             Name = "gptest_" + Path.GetFileNameWithoutExtension(dataFile).ToLowerInvariant();
-            using (var conn = new NpgsqlConnection(PgConnection + ";Database=postgres"))
+            using (var conn = new NpgsqlConnection(PgConnectionString + ";Database=postgres"))
             {
                 conn.Open();
                 Execute(conn, $"DROP DATABASE IF EXISTS \"{Name}\" WITH (FORCE)");
@@ -33,7 +33,7 @@ namespace DynamicsGP.Tests
 
         public NpgsqlConnection Open()
         {
-            var conn = new NpgsqlConnection(PgConnection + ";Database=" + Name);
+            var conn = new NpgsqlConnection(PgConnectionString + ";Database=" + Name);
             conn.Open();
             return conn;
         }
