@@ -389,8 +389,8 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                 }
             }
             // Lines and lots carry the SOP number twice: as SOPNUMBE, used for matching, and as
-            // the line flag element. ITEMNMBR must be passed for "LOT", because otherwise setting the
-            // value throws.
+            // the line flag element. ITEMNMBR must be passed for "LOT", because otherwise setting
+            // the value throws.
             if(elementName == "Line")
             {
                 xTransaction.Add(xSopNumber);

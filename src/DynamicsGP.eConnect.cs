@@ -154,7 +154,6 @@ namespace Obdalia.Int.Platform.BSPDynamicsGP
                     {
                         mssgStart = "Microsoft.Dynamics.GP.eConnect.eConnectException: ";
                         mssgEnd = " at Microsoft.Dynamics.GP.eConnect";
-                        eString = eConnectException.ToString();
                         indx0 = eString.IndexOf(mssgStart);
                         indx1 = eString.IndexOf(mssgEnd);
                         LogTrace("3");
